@@ -1,0 +1,9 @@
+namespace Connect.Core.Windows.Service
+{
+	public class ServiceHelper
+	{
+		public ServiceHelper()
+		{
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Connect.Devices.RFEmbeddedPURReader
+{
+	public enum EInventory
+	{
+		Off = 0,
+		On = 1
+	}
+}

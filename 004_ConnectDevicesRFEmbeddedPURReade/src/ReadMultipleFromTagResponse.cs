@@ -1,0 +1,15 @@
+using Connect.Tools;
+
+namespace Connect.Devices.RFEmbeddedPURReader
+{
+	/// <summary>
+	/// Adds no parsing; the tag data stays in the raw base payload.
+	/// </summary>
+	public class ReadMultipleFromTagResponse : RFEmbeddedResponse
+	{
+		public ReadMultipleFromTagResponse(DataBuffer data) :
+			base(data)
+		{
+		}
+	}
+}

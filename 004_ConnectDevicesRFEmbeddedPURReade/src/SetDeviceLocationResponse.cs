@@ -1,0 +1,15 @@
+using Connect.Tools;
+
+namespace Connect.Devices.RFEmbeddedPURReader
+{
+	/// <summary>
+	/// Adds no fields; the status byte is handled by the base class.
+	/// </summary>
+	public class SetDeviceLocationResponse : RFEmbeddedStatusResponse
+	{
+		public SetDeviceLocationResponse(DataBuffer data) :
+			base(data)
+		{
+		}
+	}
+}
