@@ -242,7 +242,7 @@ namespace Connect.Tools
         /// <param name="start">The index of the first byte</param>
         /// <param name="endianess">Field endianess</param>
         /// <returns></returns>
-        public static short GetInt16(byte[] data, int start, EEndianess endianess)
+        public static short GetInt16(byte[] data, int start, EEndianess endianess = EEndianess.MSBFirst)
         {
 			// With MSBFirst, data[start] is the high byte, so {0x12,0x34} gives 0x1234. With
 			// LSBFirst the same bytes give 0x3412. The cast to short makes values from 0x8000
@@ -266,7 +266,7 @@ namespace Connect.Tools
         /// <param name="start">The index of the first byte</param>
         /// <param name="endianess">Field endianess</param>
         /// <returns></returns>
-        public static ushort GetUInt16(byte[] data, int start, EEndianess endianess)
+        public static ushort GetUInt16(byte[] data, int start, EEndianess endianess = EEndianess.MSBFirst)
         {
 			// Same byte order as GetInt16 without the sign. {0xFF,0xFE} in MSBFirst gives 65534.
 			if( endianess == EEndianess.MSBFirst )
@@ -288,7 +288,7 @@ namespace Connect.Tools
         /// <param name="start">The index of the first byte</param>
         /// <param name="endianess">Field endianess</param>
         /// <returns></returns>
-        public static uint GetUInt32From24Bit(byte[] data, int start, EEndianess endianess)
+        public static uint GetUInt32From24Bit(byte[] data, int start, EEndianess endianess = EEndianess.MSBFirst)
         {
 			// Reads three bytes, so the top byte of the result is always 0. With MSBFirst,
 			// {0x01,0x02,0x03} gives 0x010203.
@@ -313,7 +313,7 @@ namespace Connect.Tools
         /// <param name="start">The index of the first byte</param>
         /// <param name="endianess">Field endianess</param>
         /// <returns></returns>
-        public static uint GetUInt32(byte[] data, int start, EEndianess endianess)
+        public static uint GetUInt32(byte[] data, int start, EEndianess endianess = EEndianess.MSBFirst)
         {
 			// The four masked parts do not overlap, so adding them works like OR. With MSBFirst,
 			// data[start] ends up in bits 24 to 31.
@@ -340,7 +340,7 @@ namespace Connect.Tools
 		/// <param name="start">The index of the first byte</param>
 		/// <param name="endianess">Field endianess</param>
 		/// <returns></returns>
-		public static ulong GetUInt64(byte[] data, int start, EEndianess endianess)
+		public static ulong GetUInt64(byte[] data, int start, EEndianess endianess = EEndianess.MSBFirst)
 		{
 			// Each byte is widened to ulong before shifting. An int shift by 32 or more would wrap
 			// and lose the upper bytes.
@@ -803,7 +803,7 @@ namespace Connect.Tools
 		{
 			StringBuilder sb = new StringBuilder();
 			int length = byteString.Length;
-			AsciiEncoding ae = new AsciiEncoding();
+			ASCIIEncoding ae = new ASCIIEncoding();
 			byte[] stringAsBytes = ae.GetBytes( byteString );
 			for( int i=0; i < length; i++ )
             {
@@ -854,7 +854,7 @@ namespace Connect.Tools
         /// <param name="what"></param>
         /// <param name="start"></param>
         /// <returns></returns>
-        public static int FindBytes(byte[] where, byte[] what, int start)
+        public static int FindBytes(byte[] where, byte[] what, int start = 0)
         {
             // LIMIT is the last index where what still fits completely, so the inner compares
             // never read past where.

@@ -64,29 +64,22 @@ namespace Connect.Tools
                 {
                     workb = data[offset];
                     if (parms.ReflectInput) workb = CRCTables.LUT8[workb];
-                    // The byte is shifted to the top of the register, e.g. Width 16 gives shft 8
-                    // so the byte lands in bits 8-15.
-                    parwb ^= (workb << shft);
 
-                    // The inner loop always uses the 16-bit top bit and polynomial 0x1021,
-                    // whatever Polynom and Width the chosen parameters hold.
+                    // Bit by bit, MSB first: the data bit meets the register's top bit, and a 1
+                    // shifts the chosen polynomial in. This works for every width from 1 to 32.
                     for (var i = 0; i < 8; i++)
                     {
-                        // 16 = 16 bit CRC
-                        const int cwidth = 16;
-
-                        // If highest bit = 1, 
-                        if ((parwb & CRCTables.topbit[cwidth]) > 0)
-                            parwb = ((parwb << 1) ^ 0x1021);
-                        else
-                            parwb = parwb << 1;
+                        var feedback = ((workb >> (7 - i)) & 1) != 0 ^ (parwb & CRCTables.topbit[parms.Width]) > 0;
+                        parwb = parwb << 1;
+                        if (feedback)
+                            parwb ^= parms.Polynom;
                     }
                 }
-                // Masking to 16 bits drops the bits shifted past the top during the loop.
-                parwb &= CRCTables.widmask[16];
+                // Masking to the width drops the bits shifted past the top during the loop.
+                parwb &= CRCTables.widmask[parms.Width];
                 // Reflected output uses the 16-bit lookup table for Width 16 and bit-by-bit
-                // mirroring otherwise.
-                return parms.ReflectOutput ? parms.Width == 16 ? CRCTables.LUT16[parwb] : mirrorMSB_LSB(parwb, (ushort)(parms.Width)) : parwb;
+                // mirroring otherwise; the output XOR comes last.
+                return (parms.ReflectOutput ? parms.Width == 16 ? CRCTables.LUT16[parwb] : mirrorMSB_LSB(parwb, (ushort)(parms.Width)) : parwb) ^ parms.XorOutput;
             }
         }
 
