@@ -23,19 +23,19 @@ namespace Connect.Core.Windows
             
             switch (entry.LogLevel)
             {
-                case ELogLevel.Debug:
+                case ELogLevel.DEBUG:
                     logger.Debug(entry.Message, entry.Exception);
                     break;
-                case ELogLevel.Info:
+                case ELogLevel.INFO:
                     logger.Info(entry.Message, entry.Exception);
                     break;
-                case ELogLevel.Warning:
+                case ELogLevel.WARN:
                     logger.Warn(entry.Message, entry.Exception);
                     break;
-                case ELogLevel.Error:
+                case ELogLevel.ERROR:
                     logger.Error(entry.Message, entry.Exception);
                     break;
-                case ELogLevel.Fatal:
+                case ELogLevel.FATAL:
                     logger.Fatal(entry.Message, entry.Exception);
                     break;
                 // Levels not listed above are dropped without being logged.
@@ -46,6 +46,7 @@ namespace Connect.Core.Windows
 
         public override void Init()
         {
+            Initialized = true;
         }
 
         public override void Cleanup()

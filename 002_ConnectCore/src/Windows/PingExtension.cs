@@ -29,8 +29,8 @@ namespace Connect.Core.Windows
                 Int32 length = 6;
                 SendARP(ipInt, 0, ref macInt, ref length);
 
-                char[] mac = macInt.ToString("X12").ToCharArray();
-                Array.Reverse(mac);
+                // SendARP fills the six MAC bytes in wire order from the lowest byte of macInt up.
+                byte[] mac = BinTools.SubBytes(BitConverter.GetBytes(macInt), 0, 6);
 
                 string result = BinTools.GetHexString(mac);
 

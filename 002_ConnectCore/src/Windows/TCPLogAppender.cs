@@ -30,7 +30,7 @@ namespace Connect.Core.Windows
             }
             catch (Exception ex)
             {
-                LogEntry json = new LogEntry(DateTime.Now, ELogLevel.Error, typeof(TCPLogAppender).Name, "Error during serializing the log entry", ex, null);
+                LogEntry json = new LogEntry(DateTime.Now, ELogLevel.ERROR, typeof(TCPLogAppender).Name, "Error during serializing the log entry", ex, null);
                 jsonOut = Newtonsoft.Json.JsonConvert.SerializeObject(json);  
             }
             

@@ -68,6 +68,7 @@ namespace Connect.Core.Windows.Network
             lock (_listenerLock)
             {
                 _logger.Info("TCPListener is listening to port " + Port);
+                _isStopping = false;
 
                 // Begin listening asynchronously
                 try
@@ -123,7 +124,6 @@ namespace Connect.Core.Windows.Network
                 {
                     _logger.Debug("Error stopping listener on port " + Port, e);
                 }
-                _isStopping = false;
             }
         }
 
@@ -370,21 +370,21 @@ namespace Connect.Core.Windows.Network
                 {
                     _logger.Debug("Error calling client disconnected delegate", e);
                 }
+            }
 
-                if (_socketPoller != null)
+            if (_socketPoller != null)
+            {
+                _logger.Debug("Disposing socket poller");
+                // cleanup
+                try
                 {
-                    _logger.Debug("Disposing socket poller");
-                    // cleanup
-                    try
-                    {
-                        _socketPoller.Dispose();
-                    }
-                    catch (Exception e)
-                    {
-                        _logger.Warn("Error disposing socket poller", e);
-                    }
-                    _socketPoller = null;
+                    _socketPoller.Dispose();
                 }
+                catch (Exception e)
+                {
+                    _logger.Warn("Error disposing socket poller", e);
+                }
+                _socketPoller = null;
             }
         }
 

@@ -57,6 +57,7 @@ namespace Connect.Core.Windows.IO.StreamReceiver
     public override void Start()
     {
       _closing = false;
+      _closeFinishedEvent.Reset();
       Stream stream = (Stream)_clientData.CustomData;
       // Each completed read starts the next one in ReadCompleted, so one Start keeps a single read
       // chain running.

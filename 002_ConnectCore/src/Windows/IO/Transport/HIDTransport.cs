@@ -285,6 +285,7 @@ namespace Connect.Core.Windows.IO.Transport
                     _logger.Debug("Error during closing the stream.", e);
                 }
                 _fileStream = null;
+                TransportStream = null;
             }
 
         }
@@ -355,6 +356,7 @@ namespace Connect.Core.Windows.IO.Transport
                         // ownsHandle is true, so the stream closes _usbHandle when it is closed.
                         // The buffer is sized to one input report.
                         _fileStream = new FileStream(new SafeFileHandle(_usbHandle, true), FileAccess.ReadWrite, InputReportLength, true);
+                        TransportStream = _fileStream;
                         _streamReceiver = StreamReceiverFactory.CreateStreamReceiver(StreamReceiverType, _fileStream);
                     }
                     catch (Exception e)
@@ -365,7 +367,7 @@ namespace Connect.Core.Windows.IO.Transport
 					finally
 					{
 						// Preparsed data is freed on both success and failure.
-						HidD_FreePreparsedData(ref ptrToPreparsedData);
+						HidD_FreePreparsedData(ptrToPreparsedData);
 					}
 
                 }

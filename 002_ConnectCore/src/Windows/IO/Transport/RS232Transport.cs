@@ -476,7 +476,7 @@ namespace Connect.Core.Windows.IO.Transport
         {
             // In Sync mode, each write first drops unread input and pending output. A reply read
             // afterwards then belongs to this write and not to an earlier exchange.
-            if (_streamReceiverType == EStreamReceiverType.Sync)
+            if (StreamReceiverType == EStreamReceiverType.Sync)
             {
                 try
                 {
@@ -621,7 +621,7 @@ namespace Connect.Core.Windows.IO.Transport
                 _logger.Debug("RS232Transport::AfterOpen()");
                 // Async mode clears both buffers once after opening, so the receiver does not
                 // deliver bytes left from before the connection.
-                if (_streamReceiverType == EStreamReceiverType.Async)
+                if (StreamReceiverType == EStreamReceiverType.Async)
                 {
                     if (_rs232Port.IsOpen)
                     {

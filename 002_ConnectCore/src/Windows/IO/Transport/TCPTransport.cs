@@ -56,6 +56,7 @@ namespace Connect.Core.Windows.IO.Transport
 
         public TCPTransport()
         {
+            ResolveAddressPolicy = EResolveAdressesPolicy.Any;
         }
         #endregion
 
@@ -207,7 +208,7 @@ namespace Connect.Core.Windows.IO.Transport
                         _receiveTimeout = int.MaxValue;
                     _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, _receiveTimeout);
                     _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, true);
-                    _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, true);
+                    _socket.LingerState = new LingerOption(false, 0);
                     // A send timeout of -1 inherits the receive timeout. For example, a receive
                     // timeout of 0 becomes int.MaxValue, and a send timeout of -1 then becomes
                     // int.MaxValue too.

@@ -1,0 +1,11 @@
+using System;
+
+namespace Connect.Core.Devices
+{
+    public class DeviceException : Exception
+    {
+        public DeviceException(string message) : base(message)
+        {
+        }
+    }
+}
