@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Connect.Core;
+using Connect.Core.Tag;
+using Connect.Licensing;
+using Connect.Tools.Serialization;
+using Xunit;
+
+namespace Connect.Tests.Core
+{
+    public class LicenceTests
+    {
+        private static readonly string Config = Path.Combine(AppContext.BaseDirectory, "licence-test-config.xml");
+
+        public LicenceTests()
+        {
+            File.WriteAllText(Config, ConnectConsts.ProjectTemplate);
+        }
+
+        private static Exception StartWith(string licenceText)
+        {
+            var file = Path.GetTempFileName();
+            if (licenceText == null)
+                File.Delete(file);
+            else
+                File.WriteAllText(file, licenceText);
+            var core = new ConnectCore();
+            var error = Record.Exception(() => core.Start(Config, file));
+            Assert.Null(core.DeviceService);
+            return error.GetBaseException();
+        }
+
+        [Fact]
+        public void EveryLicenceIsRefusedAndNoServiceIsLoaded()
+        {
+            Assert.IsType<FileNotFoundException>(StartWith(null));
+            Assert.Contains("expired", StartWith("Licensee: ACME\nExpires: 2020-01-01\nSignature: c2ln\n").Message);
+            Assert.Contains("cannot be verified", StartWith("Licensee: ACME\nExpires: 2099-01-01\nSignature: c2ln\n").Message);
+            Assert.IsType<LicenseException>(StartWith("not a licence"));
+        }
+    }
+
+    public class ModelTests
+    {
+        [Fact]
+        public void Sgtin96DecodesItsFieldsAndEncodesThemBack()
+        {
+            var epc = new Sgtin96("3074257BF7194E4000001A85");
+            Assert.Equal(0x30, epc.Header);
+            Assert.Equal(3, epc.Filter);
+            Assert.Equal(5, epc.Partition);
+            Assert.Equal("0614141", epc.CompanyPrefix);
+            Assert.Equal("812345", epc.ItemReference);
+            Assert.Equal(6789ul, epc.SerialNumber);
+            Assert.Equal("3074257BF7194E4000001A85", epc.ToString());
+            epc.SerialNumber = 6790;
+            Assert.Equal("3074257BF7194E4000001A86", epc.ToString());
+            Assert.IsType<Sgtin96>(EpcFactoryService.GetInstance().CreateEpc(epc.Data));
+            Assert.IsType<Epc>(EpcFactoryService.GetInstance().CreateEpc(new byte[] { 0xE2, 0x00 }));
+        }
+
+        [Fact]
+        public void SerializableTimeSpanSurvivesAnXmlRoundTrip()
+        {
+            var xml = SerializationHelper.Serialize(new SerializableTimeSpan(TimeSpan.FromMilliseconds(1500)));
+            Assert.DoesNotContain("<?xml", xml);
+            Assert.Contains(">00:00:01.5000000<", xml);
+            Assert.Equal(TimeSpan.FromMilliseconds(1500), SerializationHelper.Deserialize<SerializableTimeSpan>(xml).Value);
+            SerializableTimeSpan implicitly = TimeSpan.FromSeconds(2);
+            Assert.Equal(TimeSpan.FromSeconds(2), TimeSpan.Parse(implicitly.ToString()));
+        }
+
+        [Fact]
+        public void StartAsyncLoadsTheDataModelsOfTheConfigWithoutALicence()
+        {
+            var config = XElement.Load(Path.Combine(AppContext.BaseDirectory, "sample-config.xml"));
+            var core = new ConnectCore();
+            core.StartAsync(config, null, false).Wait();
+            var model = Assert.Single(core.DataModelService.DataModels);
+            Assert.Equal("Sample", model.Name);
+            Assert.Equal("Serial", Assert.Single(model.Variables).Name);
+            Assert.Empty(core.DeviceService.DeviceInfos);
+            core.Stop();
+        }
+    }
+}
