@@ -247,7 +247,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
         /// </summary>
         private void SetPowerSave()
         {
-            EPUR_ADDR address = EPUR_ADDR.PARAM_INACTIVE;
+            EPUR_ADDR address = EPUR_ADDR.Power_Safe_Settings;
 
             byte[] payload = new byte[3];
             payload[ 0 ] = (byte)( ( this.EnablePowerSave ) ? 1 : 0 );
@@ -262,7 +262,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
         /// </summary>
         private void SetInventoryAlgorithm()
         {
-            EPUR_ADDR address = EPUR_ADDR.PARAM_INVENTORY_MODE;
+            EPUR_ADDR address = EPUR_ADDR.Inventory_Mode;
 
             byte[] payload = new byte[1];
             payload[ 0 ] = (byte)this.InventoryAlgorithm;
@@ -539,7 +539,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
         private void SetReportingParameters()
         {
             {
-                EPUR_ADDR address = EPUR_ADDR.PARAM_RF_RSSI;
+                EPUR_ADDR address = EPUR_ADDR.RSSI;
 
                 byte[] payload = new byte[1];
                 payload[ 0 ] = (byte)( ( this.EnableRSSIReporting ) ? 1 : 0 );
@@ -547,7 +547,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
                 SetParamResponse response = (SetParamResponse) this.SendDeviceRequest( new SetParamRequest( address, payload ), 500 );
             }
             {
-                EPUR_ADDR address = EPUR_ADDR.PARAM_RF_FREQUENCY;
+                EPUR_ADDR address = EPUR_ADDR.Send_Frequency;
 
                 byte[] payload = new byte[1];
                 payload[ 0 ] = (byte)( ( this.EnableFrequencyReporting ) ? 1 : 0 );

@@ -22,7 +22,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
       {
         DataBuffer db = new DataBuffer(Consts.StartBytes);
         db.AppendByte((byte)EKey.TagCommand);
-        db.AppendUInt16((ushort)_command);
+        db.AppendUInt16((ushort)_command, EEndianess.LSBFirst);
         db.AppendByte((byte)EKey.TagLenght);
         db.AppendByte((byte)_payload.Length);
 

@@ -174,7 +174,8 @@ namespace Connect.Devices.RFEmbeddedPURReader
       _payload.AppendUInt16((byte)addr);
       // The length is one byte, so payloads of more than 255 bytes lose their true length.
       _payload.AppendByte((byte)payload.Length);
-      _payload.AppendByteArray(payload);
+      // Byte by byte, so that the data keeps its order in the high-byte-first payload.
+      foreach (var b in payload) _payload.AppendByte(b);
     }
   }
 

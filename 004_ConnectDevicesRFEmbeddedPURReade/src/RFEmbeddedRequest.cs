@@ -9,7 +9,9 @@ namespace Connect.Devices.RFEmbeddedPURReader
   /// </summary>
   public class RFEmbeddedRequest : ProtocolMessage
   {
-    protected DataBuffer _payload = new DataBuffer();
+    // Multi-byte payload fields go high byte first, the order the parser reads; DataBuffer writes
+    // that order under LSBFirst.
+    protected DataBuffer _payload = new DataBuffer(EEndianess.LSBFirst);
     private ECommand _command;
 
     public RFEmbeddedRequest(ECommand command) : base(EMessageType.Request)
@@ -23,7 +25,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
       {
         DataBuffer db = new DataBuffer(Consts.StartBytes);
         db.AppendByte((byte)EKey.TagCommand);
-        db.AppendUInt16((ushort)_command);
+        db.AppendUInt16((ushort)_command, EEndianess.LSBFirst);
         db.AppendByte((byte)EKey.TagLenght);
         // The length is truncated to a byte, so payloads of more than 255 bytes would make the
         // frame inconsistent.

@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Xml.Linq;
+using Connect.Core;
+using Connect.Core.Devices;
+using Connect.Core.IO.Transport;
+using Connect.Tools.Serialization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -58,6 +65,76 @@ namespace Connect.Tests
         public void Dispose()
         {
             try { _socat.Kill(); _socat.WaitForExit(2000); } catch (InvalidOperationException) { }
+        }
+    }
+}
+
+namespace Connect.Tests
+{
+    /// <summary>
+    /// A stand-in program of stubs/ run as a process; its output lines are collected.
+    /// </summary>
+    public sealed class StandIn : IDisposable
+    {
+        private readonly Process _process;
+        private readonly List<string> _lines = new List<string>();
+
+        public StandIn(string name, string arguments)
+        {
+            var bin = AppContext.BaseDirectory;
+            var configuration = new DirectoryInfo(bin).Parent.Name;
+            var root = bin;
+            while (!File.Exists(Path.Combine(root, "Connect.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var dll = Path.Combine(root, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
+            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
+            _process.BeginOutputReadLine();
+            if (!TestUtil.WaitFor(() => Lines.Any(l => l.StartsWith("listening") || l.StartsWith("serving"))))
+                throw new InvalidOperationException(name + " did not start");
+        }
+
+        public string[] Lines
+        {
+            get { lock (_lines) return _lines.ToArray(); }
+        }
+
+        public bool WaitForLine(Func<string, bool> match, int timeoutMs = 5000)
+        {
+            return TestUtil.WaitFor(() => Lines.Any(match), timeoutMs);
+        }
+
+        public void Dispose()
+        {
+            try { _process.Kill(); _process.WaitForExit(2000); } catch (InvalidOperationException) { }
+        }
+    }
+
+    /// <summary>
+    /// Writes a project file the way the Builder's ProjectService.SaveProject does.
+    /// </summary>
+    public static class ProjectFile
+    {
+        public static XElement With(params (string Name, IDevice Device)[] devices)
+        {
+            var doc = XDocument.Parse(ConnectConsts.ProjectTemplate);
+            var devicesNode = doc.Root.Element("DeviceService").Element("Devices");
+            foreach (var (name, device) in devices)
+            {
+                var node = new XElement(ConnectConsts.DeviceNodeName, new XAttribute(ConnectConsts.NameAttribute, name),
+                    XElement.Parse(string.Format(ConnectConsts.TypeNodeTemplate, device.GetType().FullName)),
+                    XElement.Parse(SerializationHelper.Serialize(device.GetType(), device)));
+                if (device.Transport != null)
+                    node.Add(new XElement(ConnectConsts.TransportNodeName,
+                        XElement.Parse(string.Format(ConnectConsts.TypeNodeTemplate, device.Transport.GetType().FullName)),
+                        XElement.Parse(SerializationHelper.Serialize(device.Transport.GetType(), device.Transport))));
+                devicesNode.Add(node);
+            }
+            return doc.Root;
         }
     }
 }

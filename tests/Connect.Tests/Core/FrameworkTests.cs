@@ -74,13 +74,18 @@ namespace Connect.Tests.Core
         [Fact]
         public void StartAsyncLoadsTheDataModelsOfTheConfigWithoutALicence()
         {
+            Assert.NotNull(typeof(Connect.Devices.RFEmbeddedPURReader.RFEmbeddedPURReader));
             var config = XElement.Load(Path.Combine(AppContext.BaseDirectory, "sample-config.xml"));
             var core = new ConnectCore();
             core.StartAsync(config, null, false).Wait();
             var model = Assert.Single(core.DataModelService.DataModels);
             Assert.Equal("Sample", model.Name);
             Assert.Equal("Serial", Assert.Single(model.Variables).Name);
-            Assert.Empty(core.DeviceService.DeviceInfos);
+            // Nothing listens on the sample's port here: the reader is created, fails to
+            // connect, and the runtime goes on.
+            var device = core.DeviceService.DeviceInfos["Reader1"].Device;
+            Assert.Equal("Reader1", device.Name);
+            Assert.False(((Connect.Core.Devices.AbstractDevice)device).IsConnected);
             core.Stop();
         }
     }

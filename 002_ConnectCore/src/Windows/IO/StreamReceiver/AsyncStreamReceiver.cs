@@ -100,8 +100,9 @@ namespace Connect.Core.Windows.IO.StreamReceiver
         }
 
         // Closing is checked only after a read completes. A stop therefore takes effect when the
-        // next data arrives, and no further read is begun.
-        if (_closing)
+        // next data arrives, and no further read is begun. A read of zero bytes means the stream
+        // has ended, which ends the chain as well.
+        if (_closing || readSize == 0)
         {
           if (_onClosing != null)
           {
