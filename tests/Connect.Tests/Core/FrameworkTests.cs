@@ -1,8 +1,16 @@
 using System;
 using System.IO;
 using System.Xml.Linq;
+using System.Xml.XPath;
+using System.Collections.Generic;
+using System.Linq;
 using Connect.Core;
+using Connect.Core.DataModel;
+using Connect.Core.Devices;
+using Connect.Core.IO.Transport;
 using Connect.Core.Tag;
+using Connect.Core.Windows.IO.Transport;
+using Connect.Devices.RFEmbeddedPURReader;
 using Connect.Licensing;
 using Connect.Tools.Serialization;
 using Xunit;
@@ -69,6 +77,35 @@ namespace Connect.Tests.Core
             Assert.Equal(TimeSpan.FromMilliseconds(1500), SerializationHelper.Deserialize<SerializableTimeSpan>(xml).Value);
             SerializableTimeSpan implicitly = TimeSpan.FromSeconds(2);
             Assert.Equal(TimeSpan.FromSeconds(2), TimeSpan.Parse(implicitly.ToString()));
+        }
+
+        [Fact]
+        public void AProjectFileInTheBuildersFormatLoadsBackIntoTheSameDevicesAndModels()
+        {
+            var tcp = new RFEmbeddedPURReader { Name = "Tcp", SleepTime = 300, Transport = new TCPTransport("reader.local", 4001, EResolveAdressesPolicy.IPV4) };
+            var serial = new RFEmbeddedPURReader { Name = "Serial", Transport = new RS232Transport("/dev/ttyUSB0", EBaudRate.Baud57600) };
+            var project = ProjectFile.With(("Tcp", tcp), ("Serial", serial));
+            var models = new DataModelService { DataModels = new List<DataModel> { new DataModel { Name = "M", Size = 32, Variables = new List<DataModelVariable> { new DataModelVariable { Name = "V" } } } } };
+            project.Add(XElement.Parse(SerializationHelper.Serialize(typeof(DataModelService), models)));
+            var file = XDocument.Parse(project.ToString());
+
+            var service = new DeviceService(false);
+            service.LoadDeviceInfos(file.Root.Element("DeviceService").Element("Devices"), new List<System.Reflection.Assembly>());
+            Assert.Equal(new[] { "Tcp", "Serial" }, service.DeviceInfos.Values.Select(d => d.Name).ToArray());
+            var loadedTcp = (RFEmbeddedPURReader)service.DeviceInfos["Tcp"].Device;
+            Assert.Equal(300, loadedTcp.SleepTime);
+            var transport = Assert.IsType<TCPTransport>(loadedTcp.Transport);
+            Assert.Equal("reader.local", transport.Address);
+            Assert.Equal(4001, transport.Port);
+            Assert.Equal(EResolveAdressesPolicy.IPV4, transport.ResolveAddressPolicy);
+            var rs232 = Assert.IsType<RS232Transport>(service.DeviceInfos["Serial"].Device.Transport);
+            Assert.Equal("/dev/ttyUSB0", rs232.PortName);
+            Assert.Equal(EBaudRate.Baud57600, rs232.BaudRate);
+
+            var node = file.Root.XPathSelectElement(ConnectConsts.RootNode + ConnectConsts.DataModelServiceNode);
+            var loaded = SerializationHelper.Deserialize<DataModelService>(node.ToString());
+            Assert.Equal("V", Assert.Single(Assert.Single(loaded.DataModels).Variables).Name);
+            Assert.Empty(new DataModelService().DataModels);
         }
 
         [Fact]
