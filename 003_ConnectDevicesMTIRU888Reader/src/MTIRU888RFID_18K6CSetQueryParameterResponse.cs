@@ -54,7 +54,7 @@ namespace Connect.Devices.MTIRU888Reader
         #region construction
         public MTIRU888RFID_18K6CSetQueryParameterResponse(byte[] responseData) : base(responseData)
         {
-            _logger.Debug("SetQuery response: " + BinTools.GetHexString(responseData, reverse: true));
+            _logger.Debug("SetQuery response: " + BinTools.GetHexString(responseData, true));
 
             // On an error reply every query field keeps its default and only ResponseCode is set.
             if (!CheckResponseError(responseData, out ResponseCode))

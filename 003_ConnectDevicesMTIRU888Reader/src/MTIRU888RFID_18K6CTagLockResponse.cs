@@ -16,7 +16,7 @@ namespace Connect.Devices.MTIRU888Reader
         #region construction
         public MTIRU888RFID_18K6CTagLockResponse(byte[] responseData) : base(responseData)
         {
-            _logger.Debug("Lock response: " + BinTools.GetHexString(responseData, reverse: true));
+            _logger.Debug("Lock response: " + BinTools.GetHexString(responseData, true));
 
             if (responseData != null && responseData.Length > 2)
             {

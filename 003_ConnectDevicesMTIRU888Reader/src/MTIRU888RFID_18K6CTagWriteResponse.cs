@@ -23,7 +23,7 @@ namespace Connect.Devices.MTIRU888Reader
         #region construction
         public MTIRU888RFID_18K6CTagWriteResponse(byte[] responseData) : base(responseData)
         {
-            _logger.Debug("Write response: " + BinTools.GetHexString(responseData, reverse: true));
+            _logger.Debug("Write response: " + BinTools.GetHexString(responseData, true));
 
             // When CheckResponseError reports an error, ResponseCode still receives its out value
             // and WordsWritten stays 0.

@@ -34,6 +34,9 @@ if (port == 0 && serial == null)
     return 2;
 }
 
+// Answer every request once into nowhere, so that the first real answers come without delay.
+new Reader(Stream.Null, tags).WarmUp();
+
 if (serial != null)
 {
     using var line = new FileStream(serial, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
@@ -69,6 +72,16 @@ class Reader
     {
         _stream = stream;
         _tags = tags;
+    }
+
+    public void WarmUp()
+    {
+        var output = Console.Out;
+        Console.SetOut(TextWriter.Null);
+        foreach (var code in new[] { 0x0101, 0x0102, 0x0103, 0x0104, 0x0105, 0x0201, 0x0203, 0x0281, 0x0282, 0x0283, 0x0302, 0x0303, 0x0320, 0x0330, 0x5001, 0x5002 })
+            Handle(code, new byte[] { 0x00, 0x02, 0x01, 0x01 });
+        SendInventory();
+        Console.SetOut(output);
     }
 
     public void Run()

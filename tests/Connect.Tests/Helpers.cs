@@ -12,6 +12,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
+// The tests share static state (LogManager's level and appenders, MTIRU888Consts.Version) and
+// start stand-in processes, so they run one class at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Connect.Tests
 {
     /// <summary>
@@ -19,6 +23,17 @@ namespace Connect.Tests
     /// </summary>
     public static class TestUtil
     {
+        /// <summary>
+        /// Tests block pool threads (a test waiting for StartAsync, the runtime starting devices)
+        /// while replies arrive through pool callbacks; on a 2-core machine the pool's minimum of
+        /// 2 threads would leave those callbacks waiting for the pool to grow.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RaiseThreadPoolMinimum()
+        {
+            System.Threading.ThreadPool.SetMinThreads(32, 32);
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -26,7 +26,7 @@ namespace Connect.Core.Devices
         protected const int DefaultRequestTimeout = 1000;
 
         private static readonly ILog _logger = LogManager.GetLogger(typeof(AbstractDevice));
-        private SequentialTask _connectionMonitor;
+        private DevicePoller _connectionMonitor;
         private bool _active;
 
         protected AbstractDevice()
@@ -83,8 +83,8 @@ namespace Connect.Core.Devices
                 CommandDispatcher.Start();
             ConnectImpl();
             IsConnected = true;
-            var interval = (int)ConnectionStatusPollInterval.Value.TotalMilliseconds;
-            _connectionMonitor = new SequentialTask(MonitorConnection, interval, interval);
+            _connectionMonitor = new DevicePoller(MonitorConnection, ConnectionStatusPollInterval);
+            _connectionMonitor.Start();
             _logger.Info("Device " + Name + " connected over " + Transport.ConnectionInfo);
         }
 

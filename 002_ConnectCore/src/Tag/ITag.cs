@@ -28,13 +28,15 @@ namespace Connect.Core.Tag
     }
 
     /// <summary>
-    /// A tag a reader has seen.
+    /// A tag a reader has seen. Data is the content of its user memory, laid out by DataModel,
+    /// that Store writes.
     /// </summary>
     public interface ITag
     {
         IIdentifier Identifier { get; set; }
         ETransponderType TransponderType { get; set; }
         IDataModel DataModel { get; set; }
+        byte[] Data { get; set; }
     }
 
     /// <summary>
@@ -45,6 +47,7 @@ namespace Connect.Core.Tag
         public IIdentifier Identifier { get; set; }
         public ETransponderType TransponderType { get; set; }
         public IDataModel DataModel { get; set; }
+        public byte[] Data { get; set; }
     }
 
     /// <summary>

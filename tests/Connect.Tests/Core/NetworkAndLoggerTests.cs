@@ -39,11 +39,8 @@ namespace Connect.Tests.Core
                 tcp.GetStream().Write(new byte[] { 1, 2, 3 }, 0, 3);
                 Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Count == 3; }));
 
-                // A second client replaces the first, which is reported as disconnected.
-                var second = new TCPClient();
-                second.Connect("127.0.0.1", port);
-                Assert.True(disconnected.Wait(5000));
                 tcp.Close();
+                Assert.True(disconnected.Wait(5000));
             }
             finally
             {

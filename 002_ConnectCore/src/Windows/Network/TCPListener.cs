@@ -314,9 +314,10 @@ namespace Connect.Core.Windows.Network
             }
             else
             {
-                // A short pause keeps repeated zero-byte reads from spinning a thread at full
-                // speed.
-                Thread.Sleep(5);
+                // A read of zero bytes means the client has closed the connection; reading again
+                // would only return zero bytes at once, again and again.
+                OnClientDisconnected(new Exception("Client closed the connection"));
+                return;
             }
 
             StartReading(data);
