@@ -327,14 +327,17 @@ namespace NurApiDotNet
 		{
 			try
 			{
+				Int32 ret = 0;
 				if (mProgramType == 'S')
-					NurApiDll.NurApiProgramSmartFile(hApi, mProgramFname);
+					ret = NurApiDll.NurApiProgramSmartFile(hApi, mProgramFname);
 				else if (mProgramType == 'A')
-					NurApiDll.NurApiProgramAppFile(hApi, mProgramFname);
+					ret = NurApiDll.NurApiProgramAppFile(hApi, mProgramFname);
 				else if (mProgramType == 'B')
-					NurApiDll.NurApiProgramBootloaderFile(hApi, mProgramFname);
+					ret = NurApiDll.NurApiProgramBootloaderFile(hApi, mProgramFname);
 				else if (mProgramType == 'I')
-					NurApiDll.NurApiProgramSecChipFile(hApi, mProgramFname);
+					ret = NurApiDll.NurApiProgramSecChipFile(hApi, mProgramFname);
+				if (ret != 0)
+					throw new NurApiException("Program " + mProgramType, ret);
 			}
 			catch (Exception e)
 			{
@@ -609,7 +612,7 @@ namespace NurApiDotNet
 			if (availableSetups.Count > 0)
 				return availableSetups.Dequeue();
 
-			return new ModuleSetup();
+			return new ModuleSetup { perAntPower = new int[4], perAntOffset = new int[4] };
 		}
 
 		private void ReleaseSetup(ModuleSetup s)
