@@ -86,7 +86,7 @@ namespace Connect.Builder.Model
                         if (attribute is TCPTransportAttribute)
                         {
                             var transportAttribute = attribute as TCPTransportAttribute;
-							TCPTransport transport = new TCPTransport(transportAttribute.Address, transportAttribute.Port, EResolveAdressesPolicy.ResolveIPv6);
+							TCPTransport transport = new TCPTransport(transportAttribute.Address, transportAttribute.Port, EResolveAdressesPolicy.IPV6);
 							// Each matching attribute overwrites device.Transport, so with several
 							// transport attributes the last one processed wins, while all of them
 							// stay in deviceTransports.

@@ -325,7 +325,7 @@ namespace Connect.Builder.ViewModels
 
                             // Address and port come from the attribute, giving every new device of
                             // this type the same default endpoint.
-                            TCPTransport transport = new TCPTransport(attribute.Address, attribute.Port);
+                            TCPTransport transport = new TCPTransport(attribute.Address, attribute.Port, EResolveAdressesPolicy.IPV6);
                             newDevice.Transport = transport;
                         }
                         else if (customAttribute is HIDTransportAttribute)
@@ -665,7 +665,7 @@ namespace Connect.Builder.ViewModels
             }
         }
 
-        private static ILog _logger = log4net.LogManager.GetLogger(typeof (MainWindowViewModel));
+        private static log4net.ILog _logger = log4net.LogManager.GetLogger(typeof (MainWindowViewModel));
         private ProjectViewModel _projectViewModel;
         private ObservableCollection<ProjectViewModel> _root;
         private Cursor _cursor;
@@ -696,7 +696,7 @@ namespace Connect.Builder.ViewModels
         public MainWindowViewModel()
         {
             // Sets the logging level before anything else in the constructor logs.
-            Connect.Tools.Logging.LogManager.LogLevel = ELogLevel.Debug;
+            Connect.Tools.Logging.LogManager.LogLevel = ELogLevel.DEBUG;
 
 
             // Sets the device-control visibility through CanBuild before any project exists.

@@ -1,0 +1,10 @@
+namespace Connect.Core.Devices.Dummy
+{
+    /// <summary>
+    /// Connect.Core.Devices.Dummy is imported by the Builder but holds no type of its own yet; this marker makes the
+    /// namespace exist in the assembly.
+    /// </summary>
+    internal static class NamespaceDoc
+    {
+    }
+}
