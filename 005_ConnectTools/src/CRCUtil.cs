@@ -213,7 +213,6 @@ namespace Connect.Tools
             parms = CRCTables.parameters[(int) crcType];
             workb = parms.Initial;
             parwb = workb;
-            shft = parms.Width - 8;
         }
 
         /// <summary>
@@ -241,7 +240,6 @@ namespace Connect.Tools
         private static CRCParameter parms;
         private static uint parwb;
         private static uint workb;
-        private static int shft;
 
         #endregion
     }

@@ -6,7 +6,6 @@ using Connect.Core.Communication;
 using Connect.Core.Devices.Configuration;
 using Connect.Core.IO.Protocol;
 using Connect.Core.IO.Transport;
-using Connect.Tools;
 using Connect.Tools.Logging;
 using Connect.Tools.Serialization;
 

@@ -121,8 +121,6 @@ namespace Connect.Core.Windows.IO.Transport
         {
         }
 
-        private EStreamReceiverType _streamReceiverType = EStreamReceiverType.Async;
-
         public RS232Transport(string portName, EBaudRate baudrate, EDataBits dataBits, EHandshake handshake,
                               EParity parity, EStopBits stopBits, bool dtrEnable, bool rtsEnable)
         {
