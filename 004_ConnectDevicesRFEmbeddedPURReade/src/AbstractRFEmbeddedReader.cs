@@ -47,8 +47,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
         private SerializableTimeSpan _tagPollInterval;
 
         /// <summary>
-        /// Sent as-is by SetRFPowerImpl. The power argument passed there does not change it, so
-        /// subclasses must set it before power is applied.
+        /// The attenuation last sent by SetRFPowerImpl: this reader's power is its attenuation.
         /// </summary>
         protected byte _attenuation = 0;
 
@@ -355,17 +354,19 @@ namespace Connect.Devices.RFEmbeddedPURReader
         }
 
         /// <summary>
-        /// Reads the limits first, then writes _attenuation. A value above MaxAttenuation throws
-        /// before anything is sent.
+        /// Reads the limits first, then writes the power as the attenuation. A value above
+        /// MaxAttenuation throws before anything is sent.
         /// </summary>
         protected override void SetRFPowerImpl( short power )
         {
             GetAttenuationResponse response2 = (GetAttenuationResponse) this.SendDeviceRequest( new GetAttenuationRequest(), 500 );
 
-            if( _attenuation > response2.MaxAttenuation )
+            if( power > response2.MaxAttenuation )
             {
                 throw new DeviceException( "The attenuation value must not exceed " + response2.MaxAttenuation + " dBm." );
             }
+
+            _attenuation = (byte) power;
 
             SetAttenuationResponse response = (SetAttenuationResponse) this.SendDeviceRequest( new SetAttenuationRequest( _attenuation ), 500 );
         }

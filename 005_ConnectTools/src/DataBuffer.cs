@@ -425,7 +425,7 @@ namespace Connect.Tools
         {
             if (Endianess == EEndianess.MSBFirst)
             {
-                return (uint)(0xFF000000 + ((_contentBuff[index + 2] << 16) & 0xFF0000) 
+                return (uint)(((_contentBuff[index + 2] << 16) & 0xFF0000)
                     + ((_contentBuff[index + 1] << 8) & 0xFF00) + (_contentBuff[index] & 0xFF));
             }
             else

@@ -22,12 +22,12 @@ namespace Connect.Tests.Core
         {
             var port = (ushort)TestUtil.FreePort();
             var listener = new TCPListener(port);
-            var connected = new ManualResetEventSlim();
-            var disconnected = new ManualResetEventSlim();
+            var connected = new SemaphoreSlim(0);
+            var disconnects = 0;
             var received = new List<byte>();
-            listener.ClientConnected += (s, e) => { Assert.Equal(port, e.Port); connected.Set(); };
+            listener.ClientConnected += (s, e) => { Assert.Equal(port, e.Port); connected.Release(); };
             listener.ClientDataReceived += (s, e) => { lock (received) received.AddRange(e.Data.DataBuffer.Take(e.Data.DataSize)); };
-            listener.ClientDisconnected += (s, e) => disconnected.Set();
+            listener.ClientDisconnected += (s, e) => Interlocked.Increment(ref disconnects);
             listener.StartListening();
             try
             {
@@ -40,7 +40,16 @@ namespace Connect.Tests.Core
                 Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Count == 3; }));
 
                 tcp.Close();
-                Assert.True(disconnected.Wait(5000));
+                Assert.True(TestUtil.WaitFor(() => disconnects == 1));
+
+                // Each client's disconnect is reported once, also when the next client comes.
+                var second = new TcpClient("127.0.0.1", port);
+                Assert.True(connected.Wait(5000));
+                Assert.Equal(1, disconnects);
+                second.Close();
+                Assert.True(TestUtil.WaitFor(() => disconnects == 2));
+                Thread.Sleep(200);
+                Assert.Equal(2, disconnects);
             }
             finally
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Connect.Core;
+using Connect.Core.Devices;
 using Connect.Core.Devices.RfidDevice;
 using Connect.Core.IO.Transport;
 using Connect.Core.Windows.IO.Transport;
@@ -151,8 +152,10 @@ namespace Connect.Tests.RFEmbedded
             {
                 Assert.Equal(0, run.Reader.RFPower);
                 run.Reader.RFPower = 10;
-                Assert.True(standIn.WaitForLine(l => l == "request 0281 0000"));
-                Assert.Equal(2, Requests(standIn).Count(r => r.StartsWith("0201")));
+                Assert.True(standIn.WaitForLine(l => l == "request 0281 000A"));
+                Assert.Equal(10, run.Reader.RFPower);
+                Assert.Throws<DeviceException>(() => run.Reader.RFPower = 20);
+                Assert.Equal(10, run.Reader.RFPower);
                 run.Reader.Reset();
                 Assert.True(standIn.WaitForLine(l => l == "rebooting"));
             }

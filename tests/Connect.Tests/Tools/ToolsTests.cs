@@ -39,15 +39,19 @@ namespace Connect.Tests.Tools
             var msb = new DataBuffer();
             msb.AppendUInt16(0x1234);
             msb.AppendUInt32(0x11223344);
-            Assert.Equal(new byte[] { 0x34, 0x12, 0x44, 0x33, 0x22, 0x11 }, msb.Content);
+            msb.Append24Bit(0x0A0B0C);
+            Assert.Equal(new byte[] { 0x34, 0x12, 0x44, 0x33, 0x22, 0x11, 0x0C, 0x0B, 0x0A }, msb.Content);
             Assert.Equal(0x1234, msb.GetUInt16(0));
             Assert.Equal(0x11223344u, msb.GetUInt32(2));
+            Assert.Equal(0x0A0B0Cu, msb.GetUInt24(6));
 
             var lsb = new DataBuffer(EEndianess.LSBFirst);
             lsb.AppendUInt16(0x1234);
             lsb.AppendByteArray(new byte[] { 1, 2, 3 });
-            Assert.Equal(new byte[] { 0x12, 0x34, 3, 2, 1 }, lsb.Content);
+            lsb.Append24Bit(0x0A0B0C);
+            Assert.Equal(new byte[] { 0x12, 0x34, 3, 2, 1, 0x0A, 0x0B, 0x0C }, lsb.Content);
             Assert.Equal(0x1234, lsb.GetUInt16(0));
+            Assert.Equal(0x0A0B0Cu, lsb.GetUInt24(5));
 
             var grown = new DataBuffer();
             for (var i = 0; i < 300; i++)

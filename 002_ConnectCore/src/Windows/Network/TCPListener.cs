@@ -260,8 +260,8 @@ namespace Connect.Core.Windows.Network
         }
 
         /// <summary>
-        /// A failed EndRead leaves intRead at 0, so the loop treats it like an empty read and
-        /// re-posts.
+        /// A failed EndRead leaves intRead at 0, so it is treated like an empty read: the client
+        /// is closed and its disconnect reported once.
         /// </summary>
         private void ReadCompleted(IAsyncResult res)
         {
@@ -314,8 +314,9 @@ namespace Connect.Core.Windows.Network
             }
             else
             {
-                // A read of zero bytes means the client has closed the connection; reading again
-                // would only return zero bytes at once, again and again.
+                // A read of zero bytes means the client has closed the connection. Closing it here
+                // keeps the next accept's Connected probe from reporting it again.
+                ((TcpClient)data.CustomData).Close();
                 OnClientDisconnected(new Exception("Client closed the connection"));
                 return;
             }
