@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
+using System.Xml.Serialization;
 using Connect.Builder.Annotations;
 using Connect.Builder.Dummies;
 using Connect.Builder.Inputs;
@@ -927,6 +928,28 @@ namespace Connect.Builder.ViewModels
                 {
                     DeviceTransports = new List<ITransport>();
                 }
+                OnPropertyChanged("TransportName");
+            }
+        }
+
+        /// <summary>
+        /// The name of the selected device's transport. Picking another gives the device its own
+        /// copy of that transport from DeviceTransports. The null that the ComboBox writes when
+        /// its list changes is ignored.
+        /// </summary>
+        public string TransportName
+        {
+            get { return _selectedDevice == null || _selectedDevice.Transport == null ? null : _selectedDevice.Transport.Name; }
+            set
+            {
+                if (_selectedDevice == null || value == null || value == TransportName)
+                    return;
+
+                ITransport transport = DeviceTransports.First(t => t.Name == value);
+                using (var reader = new StringReader(SerializationHelper.Serialize(transport.GetType(), transport)))
+                    _selectedDevice.Transport = (ITransport) new XmlSerializer(transport.GetType()).Deserialize(reader);
+                // Rebinds SelectedDevice.Transport, which the transport's property grid shows.
+                OnPropertyChanged("SelectedDevice");
             }
         }
 
