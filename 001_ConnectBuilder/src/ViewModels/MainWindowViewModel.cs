@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
-using System.Xml.Serialization;
 using Connect.Builder.Annotations;
 using Connect.Builder.Dummies;
 using Connect.Builder.Inputs;
@@ -946,8 +945,8 @@ namespace Connect.Builder.ViewModels
                     return;
 
                 ITransport transport = DeviceTransports.First(t => t.Name == value);
-                using (var reader = new StringReader(SerializationHelper.Serialize(transport.GetType(), transport)))
-                    _selectedDevice.Transport = (ITransport) new XmlSerializer(transport.GetType()).Deserialize(reader);
+                _selectedDevice.Transport = (ITransport) SerializationHelper.Deserialize(transport.GetType(),
+                    SerializationHelper.Serialize(transport.GetType(), transport));
                 // Rebinds SelectedDevice.Transport, which the transport's property grid shows.
                 OnPropertyChanged("SelectedDevice");
             }

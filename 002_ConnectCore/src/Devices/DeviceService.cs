@@ -4,9 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using System.Xml.Serialization;
 using Connect.Core.IO.Transport;
 using Connect.Tools.Logging;
+using Connect.Tools.Serialization;
 
 namespace Connect.Core.Devices
 {
@@ -111,8 +111,7 @@ namespace Connect.Core.Devices
                 throw new TypeLoadException("The type " + typeName + " was not found.");
             var objectNode = node.Elements().First(e => e.Name.LocalName != ConnectConsts.TypeNodeName &&
                                                         e.Name.LocalName != ConnectConsts.TransportNodeName);
-            using (var reader = objectNode.CreateReader())
-                return new XmlSerializer(type).Deserialize(reader);
+            return SerializationHelper.Deserialize(type, objectNode.ToString());
         }
 
         private static IEnumerable<Assembly> LoadModules()

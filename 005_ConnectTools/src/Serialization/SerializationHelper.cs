@@ -28,8 +28,13 @@ namespace Connect.Tools.Serialization
 
         public static T Deserialize<T>(string xml)
         {
+            return (T)Deserialize(typeof(T), xml);
+        }
+
+        public static object Deserialize(Type type, string xml)
+        {
             using (var reader = new StringReader(xml))
-                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+                return new XmlSerializer(type).Deserialize(reader);
         }
     }
 }
