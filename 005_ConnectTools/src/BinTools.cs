@@ -509,7 +509,7 @@ namespace Connect.Tools
 				// lookup never misses.
 				sb.Append( byteToHexTbl[ (byte)( ( data[i] & 0xF0 ) >> 4 ) ] );
 				sb.Append( byteToHexTbl[ (byte)( data[i] & 0x0F ) ] );
-				if( appendSpace && i < data.Length )
+				if( appendSpace && i < data.Length - 1 )
 				{
 					sb.Append(' ');
 				}
@@ -728,15 +728,16 @@ namespace Connect.Tools
 				// Any character other than '1' counts as a 0 bit, including spaces and separators.
 				if( c =='1' )
 				{
-					// With MSBFirst the first character fills bit 0 of each byte; with LSBFirst it
-					// fills bit 7. "10000000" gives 0x01 in MSBFirst and 0x80 in LSBFirst.
+					// With MSBFirst the first character fills bit 7 of each byte; with LSBFirst it
+					// fills bit 0. "10000000" gives 0x80 in MSBFirst and 0x01 in LSBFirst, the
+					// inverse of GetBinaryString without and with lsbFirst.
 					if( endianess == EEndianess.MSBFirst )
 					{
-						retVal[ byteIndex ] |= (byte)( 1 << bitIndex );						
+						retVal[ byteIndex ] |= (byte)( 1 << ( 7 - bitIndex ) );						
 					}
 					else //LSBFirst
 					{
-						retVal[ byteIndex ] |= (byte)( 1 << ( 7 - bitIndex ) );						
+						retVal[ byteIndex ] |= (byte)( 1 << bitIndex );						
 					}
 				}
 				// Every 8 characters move on to the next byte.

@@ -199,7 +199,8 @@ namespace Connect.Tools
 
         public override string ToString()
         {
-            return parms.ToString();
+            // parms is only set by the first CalculateCRC.
+            return parms == null ? base.ToString() : parms.ToString();
         }
 
 

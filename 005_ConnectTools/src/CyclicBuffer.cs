@@ -16,7 +16,7 @@ namespace Connect.Tools
         #region private fields
 
         /// <summary>
-        /// Every public mutator and GetBytes lock on this object; ToString and ToRawString read
+        /// Every public mutator, GetBytes and ToString lock on this object; ToRawString reads
         /// without it.
         /// </summary>
         private readonly object bufferLock = new object();
@@ -188,8 +188,14 @@ namespace Connect.Tools
             lock (bufferLock)
             {
                 // This overload logs and clears instead of throwing, so existing data is dropped
-                // in favour of the incoming block.
+                // in favour of the incoming block; of a block longer than the buffer only its last
+                // BufferSize bytes are kept.
                 AssertAppendLength(length);
+                if (length > rawData.Length)
+                {
+                    start += length - rawData.Length;
+                    length = rawData.Length;
+                }
                 if (!initialized)
                 {
                     Array.Copy(what, start, rawData, 0, length);
@@ -313,15 +319,18 @@ namespace Connect.Tools
             StringBuilder sb = new StringBuilder();
 
             sb.Append("=================================================================\n");
-            for (int i = 0; i < DataLength; i++)
+            lock (bufferLock)
             {
-                if (startOfData + i < rawData.Length)
+                for (int i = 0; i < DataLength; i++)
                 {
-                    sb.Append((char)rawData[startOfData + i]);
-                }
-                else
-                {
-                    sb.Append((char)rawData[i - (rawData.Length - startOfData)]);
+                    if (startOfData + i < rawData.Length)
+                    {
+                        sb.Append((char)rawData[startOfData + i]);
+                    }
+                    else
+                    {
+                        sb.Append((char)rawData[i - (rawData.Length - startOfData)]);
+                    }
                 }
             }
 

@@ -495,7 +495,7 @@ namespace Connect.Tools
 
         public override string ToString()
         {
-            // Hex dump of only the used bytes, with a space after each byte.
+            // Hex dump of only the used bytes, with a space between bytes.
             return BinTools.GetHexString(_contentBuff, 0, _contentLength);
         }
 		
@@ -524,8 +524,8 @@ namespace Connect.Tools
 
         public IEnumerator GetEnumerator()
         {
-            // Enumerates the whole backing array, including unused capacity past Length.
-            return _contentBuff.GetEnumerator();
+            // Enumerates the used content only, not the unused capacity past Length.
+            return GetContent().GetEnumerator();
         }
 
         /// <summary>
@@ -535,9 +535,8 @@ namespace Connect.Tools
         /// <returns></returns>
         public int FindByte(byte what)
         {
-            // Searches the whole backing array. A search for 0 can return an index past Length in
-            // the unused capacity.
-            return FindByte(_contentBuff, what, 0);
+            // Searches the used content only, so the unused capacity past Length is never found.
+            return FindByte(GetContent(), what, 0);
         }
 
         public int FindByte(byte[] where, byte what, int start)

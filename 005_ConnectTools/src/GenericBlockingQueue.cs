@@ -95,8 +95,10 @@ namespace Connect.Tools
                 // consumer may already have taken the item.
                 lock (_queue)
                 {
-                    // may be more than one listener got the event so double check
-                    if (_queue.Count > 0)
+                    // may be more than one listener got the event so double check; a soft abort
+                    // leaves the item in the queue.
+                    var taken = _queue.Count > 0 && !_softAbort;
+                    if (taken)
                     {
                         ret = _queue.Dequeue();
                     }
@@ -107,6 +109,7 @@ namespace Connect.Tools
                         // The abort check comes after the dequeue, so an item taken in this pass
                         // is dropped when aborting.
                         _waitCount--;
+                        PassSignalOn();
                         return default(T);
                     }
 
@@ -117,24 +120,24 @@ namespace Connect.Tools
                         // The soft abort is used once and then cleared, so exactly one waiter
                         // returns the default value.
                         _softAbort = false;
+                        PassSignalOn();
                         return default(T);
                     }
 
                     // check for data
-                    if (ret != null)
+                    if (taken)
                     {
                         // The waiter is deregistered only when returning an item.
                         _waitCount--;
+                        PassSignalOn();
                         return ret;
                     }
                 }
             }
 
             // the loop exits on timeout
-            if (_waitCount > 0)
+            lock (_queue)
             {
-                // The check before decrementing keeps the count from going below zero after Clear
-                // or SignalAndAbortWaiters reset it.
                 _waitCount--;
             }
             return default(T);
@@ -173,7 +176,8 @@ namespace Connect.Tools
                 lock (_queue)
                 {
                     // may be more than one listener got the event so double check
-                    if (_queue.Count > 0)
+                    var taken = _queue.Count > 0;
+                    if (taken)
                     {
                         // Peek does not handle the soft abort, so SignalAndAbortWaiters wakes a
                         // Peek waiter without ending its wait.
@@ -184,20 +188,25 @@ namespace Connect.Tools
                     if (_abortFlag)
                     {
                         _waitCount--;
+                        PassSignalOn();
                         return default(T);
                     }
 
                     // check for data
-                    if (ret != null)
+                    if (taken)
                     {
                         _waitCount--;
+                        PassSignalOn();
                         return ret;
                     }
                 }
             }
 
             // the loop exits on timeout
-            _waitCount--;
+            lock (_queue)
+            {
+                _waitCount--;
+            }
             // Timeout of -1 waits without limit.
             return default(T);
         }
@@ -246,10 +255,9 @@ namespace Connect.Tools
         {
             lock (_queue)
             {
-                // Queued items are discarded, and the waiter count and soft abort are reset.
+                // Queued items are discarded and the soft abort is reset; waiters keep waiting.
                 _queue.Clear();
                 _softAbort = false;
-                _waitCount = 0;
             }
         }
 
@@ -270,14 +278,12 @@ namespace Connect.Tools
 
             // safeguard so that client does not enter infinite loop
             killcount = 100;
-            // At most 100 extra signals, and _waitCount is read without the lock.
+            // At most 100 extra signals, and _waitCount is read without the lock. The waiters
+            // that are not released wait on for the next item.
             while (_waitCount > 0 && killcount-- > 0)
             {
                 _queueEvent.Set();
             }
-
-            // The count is forced to zero whether or not all waiters have left.
-            _waitCount = 0;
         }
 
         /// <summary>
@@ -290,9 +296,22 @@ namespace Connect.Tools
 
             // safeguard so that client does not enter infinite loop
             var killcount = 100;
-            // Each Set releases one waiter, so up to 100 waiters can be woken to see the abort
-            // flag.
+            // Sets that come before a waiter wakes collapse into one; each waiter that sees the
+            // abort flag passes the signal on to the next.
             while (_waitCount > 0 && killcount-- > 0)
+            {
+                _queueEvent.Set();
+            }
+        }
+
+        /// <summary>
+        /// The event wakes one waiter per Set and keeps only one Set that no waiter has taken yet,
+        /// so a waiter that leaves wakes the next while items or the abort remain for it. Callers
+        /// hold the lock.
+        /// </summary>
+        private void PassSignalOn()
+        {
+            if (_waitCount > 0 && (_queue.Count > 0 || _abortFlag))
             {
                 _queueEvent.Set();
             }

@@ -34,24 +34,23 @@ namespace Connect.Tools.Logging
         {
             // Subscribers are notified before the entry is written to the debug output.
             base.AddLogLine(entry);
-            // Every level writes only the exception message; entry.Message is never printed, and
-            // entries without an exception write nothing.
+            // Every level writes the message followed by the exception message, if any.
             switch (entry.LogLevel)
             {
                 case ELogLevel.FATAL:
-                    Log(entry.Exception);
+                    Log(entry.Message, entry.Exception);
                     break;
                 case ELogLevel.ERROR:
-                    Log(entry.Exception);
+                    Log(entry.Message, entry.Exception);
                     break;
                 case ELogLevel.WARN:
-                    Log(entry.Exception);
+                    Log(entry.Message, entry.Exception);
                     break;
                 case ELogLevel.INFO:
-                    Log(entry.Exception);
+                    Log(entry.Message, entry.Exception);
                     break;
                 case ELogLevel.DEBUG:
-                    Log(entry.Exception);
+                    Log(entry.Message, entry.Exception);
                     break;
                 default:
                     break;

@@ -53,8 +53,9 @@ namespace Connect.Tools.Standards
 
         public override bool Equals(object obj)
         {
-            return (this.phaseValueDegree == ((Phase)obj).PhaseValueDegree) &&
-                    (this.phaseValueRad == ((Phase)obj).PhaseValueRad);
+            var other = obj as Phase;
+            return other != null && (this.phaseValueDegree == other.PhaseValueDegree) &&
+                    (this.phaseValueRad == other.PhaseValueRad);
         }
 
         public override int GetHashCode()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using Connect.Tools;
@@ -23,7 +24,9 @@ namespace Connect.Tests.Tools
             Assert.Equal(-2, BinTools.GetInt16(new byte[] { 0xFF, 0xFE }, 0));
             Assert.Equal(2, BinTools.FindBytes(data, new byte[] { 0x56, 0x78 }));
             Assert.Equal(-1, BinTools.FindBytes(data, new byte[] { 0x56, 0x79 }));
-            Assert.Equal("12 34 ", BinTools.GetHexString(data, 0, 2));
+            Assert.Equal("12 34", BinTools.GetHexString(data, 0, 2));
+            Assert.Equal(new byte[] { 0x01, 0x80 }, BinTools.GetBytesFromBinaryString(BinTools.GetBinaryString(new byte[] { 0x01, 0x80 }, false), EEndianess.MSBFirst));
+            Assert.Equal(new byte[] { 0x01, 0x80 }, BinTools.GetBytesFromBinaryString(BinTools.GetBinaryString(new byte[] { 0x01, 0x80 }, true), EEndianess.LSBFirst));
             Assert.Equal(new byte[] { 0x0A, 0x1B }, BinTools.GetBytesFromHexString("0a1B"));
             Assert.Equal(6ul, BinTools.GetUInt64Bits(new byte[] { 0b1011_0110 }, 2, 3));
             Assert.Equal("1000001", BinTools.GetBinaryString("A", 7));
@@ -52,6 +55,8 @@ namespace Connect.Tests.Tools
             Assert.Equal(new byte[] { 0x12, 0x34, 3, 2, 1, 0x0A, 0x0B, 0x0C }, lsb.Content);
             Assert.Equal(0x1234, lsb.GetUInt16(0));
             Assert.Equal(0x0A0B0Cu, lsb.GetUInt24(5));
+            Assert.Equal(8, lsb.Cast<object>().Count());
+            Assert.Equal(-1, lsb.FindByte(0));
 
             var grown = new DataBuffer();
             for (var i = 0; i < 300; i++)
@@ -127,6 +132,39 @@ namespace Connect.Tests.Tools
             Assert.Equal(0, queue.Count);
         }
 
+        private static List<int> Consume(GenericBlockingQueue<int> queue, int consumers, Action act)
+        {
+            var got = new List<int>();
+            var threads = Enumerable.Range(0, consumers).Select(_ => new Thread(() => { var v = queue.Dequeue(3000); lock (got) got.Add(v); })).ToList();
+            threads.ForEach(t => t.Start());
+            Thread.Sleep(200);
+            act();
+            threads.ForEach(t => t.Join());
+            got.Sort();
+            return got;
+        }
+
+        [Fact]
+        public void BlockingQueueWakesEveryWaiterItOwesAndLosesNoItem()
+        {
+            var queue = new GenericBlockingQueue<int>("q");
+            Thread peeker = null;
+            Action startPeeker = () => { peeker = new Thread(() => queue.Peek(1000)); peeker.Start(); Thread.Sleep(100); };
+            // A waiter in Peek that takes the signal passes it on to the waiter in Dequeue.
+            startPeeker();
+            Assert.Equal(new[] { 1 }, Consume(queue, 1, () => queue.Enqueue(1)));
+            peeker.Join();
+            // Clear does not forget a waiter.
+            Assert.Equal(new[] { 3 }, Consume(queue, 1, () => { queue.Clear(); queue.Enqueue(3); }));
+            // The soft abort releases one waiter with the default; the other still gets the next item.
+            Assert.Equal(new[] { 0, 4 }, Consume(queue, 2, () => { queue.SignalAndAbortWaiters(); Thread.Sleep(200); queue.Enqueue(4); }));
+            // An item that is there when the soft abort wakes a waiter is returned or stays queued.
+            startPeeker();
+            var got = Consume(queue, 1, () => { queue.Enqueue(5); queue.SignalAndAbortWaiters(); });
+            peeker.Join();
+            Assert.True(got.Contains(5) || queue.Dequeue(0) == 5);
+        }
+
         [Fact]
         public void SyncEventCallsEverySubscriberAndSwallowsTheirExceptions()
         {
@@ -169,6 +207,8 @@ namespace Connect.Tests.Tools
             Assert.Equal(-1e8, RSSI.ToRAWRSSI(-8000), 0);
             Assert.Equal(180, new Phase(Math.PI, EPhaseType.Rad).PhaseValueDegree, 6);
             Assert.Equal(new Phase(90, EPhaseType.Degree), new Phase(Math.PI / 2, EPhaseType.Rad));
+            Assert.False(new Phase(90, EPhaseType.Degree).Equals(null));
+            Assert.False(new Phase(90, EPhaseType.Degree).Equals(90.0));
             Assert.Equal(866u, new Frequency(865.7, EFrequencyUnit.MHz, EFrequencyType.UHF).FrequencyInt);
         }
 
@@ -200,6 +240,15 @@ namespace Connect.Tests.Tools
             Assert.Equal(ELogLevel.ERROR, entry.LogLevel);
             Assert.Equal("ToolsRuntimeTests", entry.TypeName);
             Assert.Equal("boom", entry.Exception.Message);
+
+            // The debug appender writes the entry's message, not just its exception.
+            var text = new System.IO.StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(text);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            appender.AddLogLine(new LogEntry(DateTime.Now, ELogLevel.INFO, "T", "debug-appender-line", null, null));
+            System.Diagnostics.Trace.Listeners.Remove(listener);
+            listener.Flush();
+            Assert.Contains("debug-appender-line", text.ToString());
         }
     }
 }
