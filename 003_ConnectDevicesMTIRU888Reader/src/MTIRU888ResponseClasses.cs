@@ -29,10 +29,10 @@ namespace Connect.Devices.MTIRU888Reader
 			}
 			// A listed error status leaves DeviceInformation null.
 			if (Status != EMTIError.RFID_STATUS_OK) return;
-			// The reader's length minus 2 gives the data size, read after the status byte. This
-			// needs the buffer to hold index 3 through length + 1.
-			DeviceInformation = new byte[responseData[1] - 2];
-			Array.Copy(responseData, 3, DeviceInformation, 0, responseData[1] - 2);
+			// The reader's length covers the whole packet, so the data after the status byte is
+			// length minus 3 bytes, index 3 through length - 1.
+			DeviceInformation = new byte[responseData[1] - 3];
+			Array.Copy(responseData, 3, DeviceInformation, 0, responseData[1] - 3);
 		}
 	}
 

@@ -57,6 +57,11 @@ namespace Connect.Tests.MTIRU888
             Assert.True(Seen(Epc1) && Seen(Epc2));
             Assert.Equal(70, _seen[Epc1]);
             Assert.Equal(90, _seen[Epc2]);
+
+            // A reply that ends with its packet: the data is what follows the status byte.
+            var type = typeof(MTIRU888Reader).Assembly.GetType("Connect.Devices.MTIRU888Reader.MTIRU888GetDeviceInformationResponse");
+            var reply = Activator.CreateInstance(type, new byte[] { 0x01, 8, 0x00, (byte)'R', (byte)'U', (byte)'8', (byte)'8', (byte)'8' });
+            Assert.Equal("RU888"u8.ToArray(), (byte[])type.GetField("DeviceInformation").GetValue(reply));
         }
 
         [Fact]
