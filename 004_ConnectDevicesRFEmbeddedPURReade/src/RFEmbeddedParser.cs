@@ -27,10 +27,9 @@ namespace Connect.Devices.RFEmbeddedPURReader
       // The payload length byte follows the command tag and the two command bytes.
       int payloadLength = streamData[start + 7];
 
-      // These checks compare against the whole buffer rather than start + size, so when the start
-      // is not at offset 0 a frame may be reported before all its bytes are buffered.
-      if ((payloadLength == 0 && streamData.Length < 10) ||
-          (payloadLength > 0 && streamData.Length < (payloadLength + 11))) 
+      // The frame's size is counted from the start marker, so it must be buffered after start.
+      if ((payloadLength == 0 && streamData.Length < start + 10) ||
+          (payloadLength > 0 && streamData.Length < start + payloadLength + 11)) 
         return new DelimiterResult(false, start);
 
       // A frame with data is 11 + n bytes: the extra byte is the data tag. For example, n = 3
@@ -39,8 +38,8 @@ namespace Connect.Devices.RFEmbeddedPURReader
       if (payloadLength > 0)
         i += payloadLength + 1;
 
-      // The length is i - start, so the frame size comes out right only when start is 0.
-      return new DelimiterResult(true, start, i - start);
+      // The length is the frame's size i, counted from start.
+      return new DelimiterResult(true, start, i);
     }
 
     public ProtocolMessage ParseMessage(DataBuffer frameData, object marker)

@@ -5,14 +5,18 @@ using Connect.Tools.Logging;
 namespace Connect.Devices.RFEmbeddedPURReader
 {
   /// <summary>
-  /// The response bytes are ignored here; subclasses decode them themselves.
+  /// Keeps the response bytes; subclasses decode them further.
   /// </summary>
   public class RFEmbeddedResponse : ProtocolMessage
   {
     protected ILog _logger = LogManager.GetLogger(typeof(RFEmbeddedResponse));
+
+    [MessageResponseField]
+    public byte[] ResponseData;
     
     public RFEmbeddedResponse(byte[] respData) : base(EMessageType.Response)
     {
+      ResponseData = respData;
     }
   }
 

@@ -7,6 +7,7 @@ using Connect.Core.Devices.RfidDevice;
 using Connect.Core.IO.Transport;
 using Connect.Core.Windows.IO.Transport;
 using Connect.Devices.RFEmbeddedPURReader;
+using Connect.Tools;
 using Connect.Tools.Logging;
 using Connect.Tools.Serialization;
 using Xunit;
@@ -82,6 +83,19 @@ namespace Connect.Tests.RFEmbedded
                 Assert.Contains("0330 00020101", requests);
                 Assert.Contains("0283 FFA6", requests);
             }
+        }
+
+        [Fact]
+        public void TheParserFindsAFrameAfterLeadingBytesAndTheReplyKeepsItsPayload()
+        {
+            var parser = new RFEmbeddedParser();
+            var frame = "RFE"u8.ToArray().Concat(new byte[] { 1, 0x50, 0x03, 2, 3, 3, 0x00, 0xAA, 0xBB, 4, 0 }).ToArray();
+            var stream = new byte[] { 0x11, 0x22 }.Concat(frame).ToArray();
+            Assert.False(parser.DelimitStream(stream.Take(stream.Length - 1).ToArray()).Complete);
+            var result = parser.DelimitStream(stream);
+            Assert.True(result.Complete && result.Start == 2 && result.Length == frame.Length);
+            var reply = (ReadFromTagResponse)parser.ParseMessage(new DataBuffer(frame), null);
+            Assert.Equal(new byte[] { 0x00, 0xAA, 0xBB }, reply.ResponseData);
         }
 
         [Fact]
