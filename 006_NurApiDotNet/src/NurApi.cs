@@ -253,9 +253,9 @@ namespace NurApiDotNet
 						{
 							EventHandler<AccessoryRangeDataEventArgs> eh = ae;
 
-							// Five bytes are needed: type, source, then a 4-byte little-endian
+							// Six bytes are needed: type, source, then a 4-byte little-endian
 							// range starting at offset 2. Shorter payloads are dropped silently.
-							if (eh != null && data.Length >= 5)
+							if (eh != null && data.Length >= 6)
 							{
 								AccSensorRangeData rd = new AccSensorRangeData();
 
