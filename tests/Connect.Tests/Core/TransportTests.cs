@@ -51,6 +51,27 @@ namespace Connect.Tests.Core
                     peer.GetStream().Write(new byte[] { 7, 8 }, 0, 2);
                     Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Count == 2; }));
                     Assert.Equal(new byte[] { 7, 8 }, received.ToArray());
+
+                    // A message of one byte, and messages while IsConnected is polled.
+                    var polling = true;
+                    var alwaysConnected = true;
+                    var poller = new Thread(() => { while (polling) alwaysConnected &= transport.IsConnected; });
+                    poller.Start();
+                    for (byte i = 0; i < 50; i++)
+                    {
+                        peer.GetStream().Write(new byte[] { i }, 0, 1);
+                        Thread.Sleep(i % 5);
+                    }
+                    Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Count == 52; }));
+                    polling = false;
+                    poller.Join();
+                    Assert.True(alwaysConnected);
+
+                    // The end of the stream is reported.
+                    var errors = 0;
+                    transport.StreamReceiver.ReadError += (s, e) => Interlocked.Increment(ref errors);
+                    peer.Close();
+                    Assert.True(TestUtil.WaitFor(() => errors == 1));
                     transport.StopReading();
                 }
             }

@@ -104,6 +104,9 @@ namespace Connect.Core.Windows.IO.StreamReceiver
         // has ended, which ends the chain as well.
         if (_closing || readSize == 0)
         {
+          // A stream that ends while reading is still wanted is reported through ReadError.
+          if (!_closing)
+            OnReadError(this, new ReadErrorEventArgs("The stream has ended.", new EndOfStreamException()));
           if (_onClosing != null)
           {
             _logger.Debug("Calling onClosing delegate");

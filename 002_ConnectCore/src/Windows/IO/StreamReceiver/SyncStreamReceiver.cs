@@ -15,7 +15,7 @@ namespace Connect.Core.Windows.IO.StreamReceiver
 
     /// <summary>
     /// Stop waits only 100 ms for the pump. If the pump is still blocked in a read, Stop logs a
-    /// timeout and continues.
+    /// timeout, keeps the pump and continues.
     /// </summary>
     private const int _receiverFinishedTimeout = 100;
     private const int _syncReceiverBufferSize = 10000;
@@ -61,12 +61,12 @@ namespace Connect.Core.Windows.IO.StreamReceiver
 
     public override void Start()
     {
-      // Start does nothing while a pump exists. Stop clears _receiver so the receiver can be
-      // started again.
-      if (_receiver == null)
+      // A pump that Stop left blocked in a read goes on once the exit flags are cleared, so a new
+      // one is only started when there is none. Stop clears _receiver when its pump has ended.
+      _closing = false;
+      _exitReceiver = false;
+      if (_receiver == null || _receiver.IsCompleted)
       {
-        _closing = false;
-        _exitReceiver = false;
         _receiverStoppedEvent.Reset();
         _receiver = Task.Factory.StartNew(() => Receiver());
       }
@@ -85,8 +85,10 @@ namespace Connect.Core.Windows.IO.StreamReceiver
         {
           _logger.Debug("Timeout during waiting for _receiverStoppedEvent");
         }
-
-        _receiver = null;
+        else
+        {
+          _receiver = null;
+        }
 
         if (_clientData != null)
         {
@@ -161,12 +163,26 @@ namespace Connect.Core.Windows.IO.StreamReceiver
           }
 
           // Reads at most 9999 further bytes in a single call. Anything beyond that arrives in
-          // later iterations.
-          readSize = stream.Read(receiverBuffer, 0, receiverBuffer.Length - 1);
-
-          if (stream.CanTimeout)
+          // later iterations. When nothing more comes within the short limit, the first byte is
+          // handed on alone.
+          try
           {
-            stream.ReadTimeout = int.MaxValue;
+            readSize = stream.Read(receiverBuffer, 0, receiverBuffer.Length - 1);
+          }
+          catch (TimeoutException)
+          {
+            readSize = 0;
+          }
+          catch (IOException)
+          {
+            readSize = 0;
+          }
+          finally
+          {
+            if (stream.CanTimeout)
+            {
+              stream.ReadTimeout = int.MaxValue;
+            }
           }
 
           // The byte consumed by ReadByte is put in front of the bytes from Read, so handlers see
@@ -182,13 +198,16 @@ namespace Connect.Core.Windows.IO.StreamReceiver
         }
         catch (IOException e1)
         {
+          // The stream has ended or failed: the pump reports it and ends.
           _logger.Debug("Receiver caught an IO exception: " + e1.Message);
-          Thread.Sleep(10);
+          OnReadError(this, new ReadErrorEventArgs("Error in Receiver.", e1));
+          break;
         }
         catch (Exception e2)
         {
           _logger.Debug("Receiver died because of: " + e2.Message, e2);
-          Thread.Sleep(10);
+          OnReadError(this, new ReadErrorEventArgs("Error in Receiver.", e2));
+          break;
         }
       }
 

@@ -86,7 +86,7 @@ namespace Connect.Core.Windows.IO.Transport
 
             try
             {
-                string[] prodArray = productList.Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
+                string[] prodArray = productList.Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()).ToArray();
                 if (prodArray.Length == 0)
                 {
                     throw new ArgumentException(
@@ -201,6 +201,8 @@ namespace Connect.Core.Windows.IO.Transport
                     for (int deviceNumber = 0; SetupDiEnumDeviceInterfaces(hInfoSet, 0, ref guid, (uint)deviceNumber, ref oInterface) && !done; deviceNumber++)
                     {
                         _devicePath = GetDevicePath(hInfoSet, ref oInterface);
+                        if (_devicePath == null)
+                            continue; // the path of this interface could not be read
                         if (disallowedPaths != null && disallowedPaths.Contains(_devicePath))
                             continue; // try to find another device
 
@@ -374,6 +376,9 @@ namespace Connect.Core.Windows.IO.Transport
                 else
                 {
                     _logger.Warn("GetPreparsedData failed");
+                    // The exclusively opened device is released again.
+                    new SafeFileHandle(_usbHandle, true).Dispose();
+                    _usbHandle = IntPtr.Zero;
                     throw new Exception("GetPreparsedData failed");
                 }
             }
@@ -430,7 +435,7 @@ namespace Connect.Core.Windows.IO.Transport
         /// <summary>
         /// The report sent always has exactly OutputReportLength bytes, with each byte copied to
         /// the same index it had in data. It goes through HidD_SetOutputReport, not _fileStream.
-        /// Exceptions are logged, not thrown.
+        /// A report that is not sent is logged and thrown.
         /// </summary>
         public void Write(byte[] data, int offset, int length)
         {
@@ -440,11 +445,13 @@ namespace Connect.Core.Windows.IO.Transport
 
             try
             {
-                HidD_SetOutputReport(_usbHandle, buf, OutputReportLength);
+                if (!HidD_SetOutputReport(_usbHandle, buf, OutputReportLength))
+                    throw new IOException("The output report was not sent (error " + Marshal.GetLastWin32Error() + ").");
             }
             catch (Exception e)
             {
                 _logger.Debug("An exception occurred in write():", e);
+                throw;
             }
         }
 

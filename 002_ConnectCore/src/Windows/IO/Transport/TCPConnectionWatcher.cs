@@ -69,9 +69,13 @@ namespace Connect.Core.Windows.IO.Transport
                 lock (watcherLock)
                 {
                     // The order is important: stop the ping loop, then close the old connection,
-                    // then start watching the new socket. That way a ping result for the old
-                    // socket cannot close the new one. Assigning null only tears down.
+                    // then start watching the new socket. A ping result for the old socket is
+                    // dropped by the completion handler and one already signalled is reset here,
+                    // so it cannot close the new one. Assigning null only tears down.
                     this.StopWatcherThread();
+                    pingSuccessEvent.Reset();
+                    pingFailedEvent.Reset();
+                    timeElapsedEvent.Reset();
 
                     CloseConnection();
 
@@ -174,6 +178,8 @@ namespace Connect.Core.Windows.IO.Transport
                 {
                     if (!running) return;
                     running = false;
+                    if (pingTimer != null)
+                        pingTimer.Dispose();
 
                     try
                     {
@@ -258,28 +264,42 @@ namespace Connect.Core.Windows.IO.Transport
 
         private void pingClient_PingCompleted(object sender, PingCompletedEventArgs e)
         {
-            try
+            lock (watcherLock)
             {
-                // A ping that raised an error or was cancelled has no Reply. The exception from
-                // reading it is swallowed, and neither event is set.
-                ipStatus = e.Reply.Status;
-                if (ipStatus == IPStatus.Success)
+                // The result of a ping sent for a socket that has since been replaced is dropped;
+                // the Ping is free again.
+                if (e.UserState != tcpConnectionInfo.Socket)
                 {
-                    pingSuccessEvent.Set();
+                    pingRunning = false;
+                    return;
                 }
-                else
+                try
+                {
+                    // A ping that raised an error or was cancelled has no Reply. Reading it
+                    // throws, and the ping counts as failed.
+                    ipStatus = e.Reply.Status;
+                    if (ipStatus == IPStatus.Success)
+                    {
+                        pingSuccessEvent.Set();
+                    }
+                    else
+                    {
+                        pingFailedEvent.Set();
+                    }
+                }
+                catch (Exception)
                 {
                     pingFailedEvent.Set();
                 }
             }
-            catch (Exception)
-            { }
         }
 
         private void StartOneShotTimer()
         {
-            // Each call replaces pingTimer with a new one-shot timer (due in 1 s, no period). The
-            // event to signal is passed as the timer state.
+            // Each call replaces pingTimer with a new one-shot timer (due in 1 s, no period) and
+            // disposes the previous one. The event to signal is passed as the timer state.
+            if (pingTimer != null)
+                pingTimer.Dispose();
             pingTimer = new Timer(new TimerCallback(PingTimerHandler), timeElapsedEvent, pingTimerDueTime, Timeout.Infinite);
         }
 
@@ -291,6 +311,12 @@ namespace Connect.Core.Windows.IO.Transport
 
         private void StartPinging(TCPConnectionInfo tcpConnectionInfo)
         {
+            // Only one ping may be outstanding, because the shared Ping instance rejects a second
+            // SendAsync while one is pending. pingRunning is cleared when its result arrives, not
+            // by this refusal.
+            if (pingRunning)
+                throw new Exception("A ping is yet in progress.");
+
             try
             {
                 if (tcpConnectionInfo == null || tcpConnectionInfo.Socket == null)
@@ -298,16 +324,12 @@ namespace Connect.Core.Windows.IO.Transport
                     throw new NullReferenceException("No valid socket available for pinging.");
                 }
 
-                // Only one ping may be outstanding, because the shared Ping instance rejects a
-                // second SendAsync while one is pending. pingRunning is cleared by the loop when a
-                // result arrives.
-                if (pingRunning)
-                    throw new Exception("A ping is yet in progress.");
-
                 pingRunning = true;
 
+                // The socket travels with the ping, so its result can be told from one for a
+                // socket assigned later.
                 IPEndPoint ipEndPoint = tcpConnectionInfo.Socket.RemoteEndPoint as IPEndPoint;
-                pingClient.SendAsync(ipEndPoint.Address, sendTimeout, BinTools.GetBytes(pingText), pingOptions, null);
+                pingClient.SendAsync(ipEndPoint.Address, sendTimeout, BinTools.GetBytes(pingText), pingOptions, tcpConnectionInfo.Socket);
             }
             catch (Exception exc)
             {

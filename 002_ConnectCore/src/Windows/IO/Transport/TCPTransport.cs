@@ -104,11 +104,9 @@ namespace Connect.Core.Windows.IO.Transport
                 {
                     if (_socket == null)
                         return false;
-                    // The zero-byte send only works as a probe in non-blocking mode. It throws
-                    // SocketException once the peer is gone, and the socket is switched back to
-                    // blocking so Read and Write are unaffected. The lock keeps Connect and
-                    // Disconnect from swapping the socket mid-probe.
-                    _socket.Blocking = false;
+                    // The zero-byte send throws SocketException once the peer is gone. It leaves
+                    // the socket blocking, so a read running on another thread is unaffected. The
+                    // lock keeps Connect and Disconnect from swapping the socket mid-probe.
                     var retval = new byte[0];
                     var flag = false;
                     try
@@ -121,7 +119,6 @@ namespace Connect.Core.Windows.IO.Transport
                     catch (SocketException)
                     {
                     }
-                    _socket.Blocking = true;
                     return flag;
                 }
             }
@@ -179,6 +176,12 @@ namespace Connect.Core.Windows.IO.Transport
                 if ((_socket != null) || (_networkStream != null))
                 {
                     Disconnect();
+                    // The old receiver read the stream that Disconnect closed.
+                    if (_streamReceiver != null)
+                    {
+                        _streamReceiver.Dispose();
+                        _streamReceiver = null;
+                    }
                 }
                 try
                 {
@@ -189,17 +192,18 @@ namespace Connect.Core.Windows.IO.Transport
                     // an earlier attempt would make WaitOne return at once and report a connection
                     // that has not happened.
                     _connectedEvent.Reset();
-                    // The socket is not passed as the async state, so the callback only signals
-                    // the event. WaitOne returning true then means the connect completed, but not
-                    // that it succeeded. A refused connection shows up later, when the options are
-                    // set or the stream is created.
-                    _socket.BeginConnect(remoteEp, ConnectCallback, null);
+                    // The socket is the async state, so the callback completes the connect and
+                    // signals the event. WaitOne returning true then means the connect completed,
+                    // and Connected tells whether it succeeded.
+                    _socket.BeginConnect(remoteEp, ConnectCallback, _socket);
                     // The name is inverted: WaitOne returns true when the callback signalled, not
                     // when time ran out.
                     var timeElapsed = _connectedEvent.WaitOne(_connectTimeout, false);
 
                     if (!timeElapsed)
                         throw new TransportConnectException("Connection attempt to " + remoteEp + " timed out.");
+                    if (!_socket.Connected)
+                        throw new TransportConnectException("Connection attempt to " + remoteEp + " failed.");
                     
                     // A receive timeout of zero or less would mean "wait forever" to the socket
                     // anyway. Normalising it to int.MaxValue keeps the field positive for the
@@ -224,11 +228,14 @@ namespace Connect.Core.Windows.IO.Transport
                 catch (TransportException exc)
                 {
                     _logger.Debug("Transport exception caught", exc);
+                    // The new socket and its pending connect are closed.
+                    Disconnect();
                     throw;
                 }
                 catch (Exception exc)
                 {
                     _logger.Debug("Other exception caught in TCPTransport: Exc.:", exc);
+                    Disconnect();
                     //Exception 'converting' - outer exception
                     throw new TransportConnectException("Failed to open TCP connection.", exc);
                 }
@@ -431,21 +438,22 @@ namespace Connect.Core.Windows.IO.Transport
         #region Events
         protected void ConnectCallback(IAsyncResult res)
         {
+            var sock = res.AsyncState as Socket;
             try
             {
-                var sock = res.AsyncState as Socket;
                 if (sock != null)
                 {
                     sock.EndConnect(res);
                 }
-                // Set runs even when EndConnect throws is not the case. An exception skips Set, so
-                // a failed connect makes Connect wait the full timeout and report a timeout.
-                _connectedEvent.Set();
             }
             catch (Exception e)
             {
                 _logger.Debug("Exception caught during socket.EndConnect()", e);
             }
+            // Set runs also when EndConnect throws, so a failed connect is seen at once. The
+            // callback of an earlier socket signals nothing.
+            if (sock == _socket)
+                _connectedEvent.Set();
         }
         #endregion
     }
