@@ -48,10 +48,10 @@ namespace Connect.Core.Windows
       get { return _filePath; }
       set
       {
+        _filePath = value;
         if (_writer != null)
         {
           Cleanup();
-          _filePath = value;
           Init();
         }
       }

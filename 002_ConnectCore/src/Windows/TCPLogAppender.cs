@@ -61,6 +61,7 @@ namespace Connect.Core.Windows
                 }
                 catch
                 {
+                    client.Close();
                     return false;
                 }
             }

@@ -46,10 +46,16 @@ namespace Connect.Tests.Core
                 var second = new TcpClient("127.0.0.1", port);
                 Assert.True(connected.Wait(5000));
                 Assert.Equal(1, disconnects);
-                second.Close();
-                Assert.True(TestUtil.WaitFor(() => disconnects == 2));
-                Thread.Sleep(200);
+                // A client that is replaced while still open is reported once and closed.
+                var third = new TcpClient("127.0.0.1", port);
+                Assert.True(connected.Wait(5000));
+                second.ReceiveTimeout = 5000;
+                Assert.Equal(0, second.GetStream().Read(new byte[1], 0, 1));
                 Assert.Equal(2, disconnects);
+                third.Close();
+                Assert.True(TestUtil.WaitFor(() => disconnects == 3));
+                Thread.Sleep(200);
+                Assert.Equal(3, disconnects);
             }
             finally
             {

@@ -11,7 +11,8 @@ namespace Connect.Core.Windows.Network
 {
     /// <summary>
     /// Listens on all interfaces and keeps only the most recently accepted client in _client. A new
-    /// accept first reports the previous client as disconnected if it is still connected.
+    /// accept first reports the previous client as disconnected if it is still connected, and
+    /// closes it.
     /// </summary>
     public class TCPListener : ITCPListener, IComparable, IDisposable
     {
@@ -149,6 +150,8 @@ namespace Connect.Core.Windows.Network
                 // thread does not block.
                 StopListening();
                 _listenerImpl = null;
+                if (_client != null)
+                    _client.Close();
             }
         }
 
@@ -165,15 +168,18 @@ namespace Connect.Core.Windows.Network
                 {
                     OnClientDisconnected(new Exception("Unknown"));
                 }
+                // The previous client is closed, which ends its read loop.
+                if (_client != null)
+                    _client.Close();
 
                 // if we get here, there is a new incoming connection
                 data = (ClientData)result.AsyncState;
 
                 _client = _listenerImpl.EndAcceptTcpClient(result);
-                // LocalEndPoint is this host's side of the connection, and it is the value carried
+                // RemoteEndPoint is the client's side of the connection, and it is the value carried
                 // by disconnect events.
-                _logger.Info("Client connected from " + _client.Client.LocalEndPoint.ToString());
-                _endPoint = _client.Client.LocalEndPoint;
+                _logger.Info("Client connected from " + _client.Client.RemoteEndPoint.ToString());
+                _endPoint = _client.Client.RemoteEndPoint;
 
                 // A new poller is created for each client and disposed in OnClientDisconnected.
                 _socketPoller = new SequentialTask(PollSocket, 5000, 5000);
@@ -292,7 +298,9 @@ namespace Connect.Core.Windows.Network
             }
             catch (Exception e)
             {
-                OnClientDisconnected(e);
+                // A client that was replaced has been reported already when it was closed.
+                if (data.CustomData == _client)
+                    OnClientDisconnected(e);
                 return;
             }
 
