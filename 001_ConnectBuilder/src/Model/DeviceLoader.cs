@@ -160,14 +160,33 @@ namespace Connect.Builder.Model
 				}
 			}
 
-            LoadAssemblies(devicesFolder);
+            // A folder that could not be created has no assemblies to load.
+            if (Directory.Exists(devicesFolder))
+                LoadAssemblies(devicesFolder);
 
             //iterate over all loaded assemblies to find any matching modules
             var type = typeof(IDevice);
             // This scans every assembly in the AppDomain, not only DeviceAssemblies.
             // IsAssignableFrom also matches IDevice itself, interfaces and abstract types, so
-            // CreateInstance throws for those and the catch below skips them.
-            var asses = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => s.GetTypes()).Where(p => type.IsAssignableFrom(p));
+            // CreateInstance throws for those and the catch below skips them. Of an assembly whose
+            // types cannot all be loaded, the ones that can are scanned; one that cannot list its
+            // types at all is skipped.
+            var asses = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s =>
+            {
+                try
+                {
+                    return s.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    return ex.Types.Where(t => t != null).ToArray();
+                }
+                catch (Exception ex)
+                {
+                    _logger.Warn("Couldn't list the types of assembly: " + s.FullName, ex);
+                    return new Type[0];
+                }
+            }).Where(p => type.IsAssignableFrom(p));
             foreach (Type deviceType in asses)
             {
                 try

@@ -113,14 +113,6 @@ namespace Connect.Builder.Model
                 throw new FileNotFoundException("Project File not found!", filePath);
             }
             var fileInfo = new FileInfo(filePath);
-            // Project is replaced, and ProjectChanged raised, before the file is parsed, so an XML
-            // error leaves a project that has no devices or data models.
-            Project = new Project
-            {
-                DataService = DeviceLoader.Instance,
-                FilePath = filePath,
-                Name = fileInfo.Name
-            };
 
             XDocument doc;
             // DTDs are rejected and external references are not resolved while the project file is
@@ -134,6 +126,15 @@ namespace Connect.Builder.Model
             {
                 doc = XDocument.Load(reader);
             }
+
+            // Project is replaced, and ProjectChanged raised, only once the file has been parsed, so
+            // an XML error leaves the open project as it was.
+            Project = new Project
+            {
+                DataService = DeviceLoader.Instance,
+                FilePath = filePath,
+                Name = fileInfo.Name
+            };
 
             var devicesNode = doc.Root.XPathSelectElement(ConnectConsts.RootNode + ConnectConsts.DeviceServiceNode +
                                                           ConnectConsts.DevicesNode);

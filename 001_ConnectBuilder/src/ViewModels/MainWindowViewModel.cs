@@ -916,11 +916,15 @@ namespace Connect.Builder.ViewModels
                 if (_selectedDevice != null)
                 {
                     // Transport lists are keyed by the device type's full name; if the type has
-                    // none, the previous list stays shown.
+                    // none, the list is empty.
                     if (DeviceLoader.Instance.PossibleDeviceTransports.ContainsKey(_selectedDevice.GetType().FullName))
                     {
                         DeviceTransports =
                             DeviceLoader.Instance.PossibleDeviceTransports[_selectedDevice.GetType().FullName];
+                    }
+                    else
+                    {
+                        DeviceTransports = new List<ITransport>();
                     }
                 }
                 else
