@@ -138,7 +138,10 @@ namespace Connect.Tools
             // the loop exits on timeout
             lock (_queue)
             {
-                _waitCount--;
+                if (_waitCount > 0)
+                {
+                    _waitCount--;
+                }
             }
             return default(T);
         }

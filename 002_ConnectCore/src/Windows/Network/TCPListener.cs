@@ -298,7 +298,7 @@ namespace Connect.Core.Windows.Network
             }
             catch (Exception e)
             {
-                // A client that was replaced has been reported already when it was closed.
+                // A client that was replaced was reported and closed then; its read loop ends quietly.
                 if (data.CustomData == _client)
                     OnClientDisconnected(e);
                 return;
