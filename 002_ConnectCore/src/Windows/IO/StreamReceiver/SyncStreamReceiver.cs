@@ -4,7 +4,6 @@ using Connect.Tools;
 using Connect.Tools.Logging;
 using System;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace Connect.Core.Windows.IO.StreamReceiver
