@@ -346,7 +346,7 @@ namespace Connect.Tools
 			// and lose the upper bytes.
 			if( endianess == EEndianess.MSBFirst )
 			{
-				return (ulong)
+				return
 					( ( (ulong)data[start] << 56 )  |
 				    ( (ulong)data[start+1] << 48 )  |
 				    ( (ulong)data[start+2] << 40 )  |
@@ -358,7 +358,7 @@ namespace Connect.Tools
 			}
 			else
 			{
-				return (ulong)
+				return
 					( ( (ulong)data[start+7] << 56 ) |
 				    ( (ulong)data[start+6] << 48 )   |
 				    ( (ulong)data[start+5] << 40 )   |

@@ -20,7 +20,7 @@ namespace Connect.Tools
             // The ratio is computed in double, and the cast truncates toward zero rather than
             // rounding. For example 100 at 203 dpi to 300 dpi gives 147.78, which becomes 147. A
             // dpi1 of 0 yields infinity or NaN before the cast, not a DivideByZeroException.
-            return (int)(mm * ((double)dpi2 / (double)dpi1));
+            return (int)(mm * ((double)dpi2 / dpi1));
         }
 
         /// <summary>
@@ -278,28 +278,28 @@ namespace Connect.Tools
                 // terms never overlap and + acts like |. For example { 0,0,0,0,0,0,1,2 } gives
                 // 0x0102 = 258.
                 return
-                        ((UInt64)source[0] << (8 * 7) & (UInt64)0xFF00000000000000) +
-                        ((UInt64)source[1] << (8 * 6) & (UInt64)0x00FF000000000000) +
-                        ((UInt64)source[2] << (8 * 5) & (UInt64)0x0000FF0000000000) +
-                        ((UInt64)source[3] << (8 * 4) & (UInt64)0x000000FF00000000) +
-                        ((UInt64)source[4] << (8 * 3) & (UInt64)0x00000000FF000000) +
-                        ((UInt64)source[5] << (8 * 2) & (UInt64)0x0000000000FF0000) +
-                        ((UInt64)source[6] << (8 * 1) & (UInt64)0x000000000000FF00) +
-                        ((UInt64)source[7] << (8 * 0) & (UInt64)0x00000000000000FF);
+                        ((UInt64)source[0] << (8 * 7) & 0xFF00000000000000) +
+                        ((UInt64)source[1] << (8 * 6) & 0x00FF000000000000) +
+                        ((UInt64)source[2] << (8 * 5) & 0x0000FF0000000000) +
+                        ((UInt64)source[3] << (8 * 4) & 0x000000FF00000000) +
+                        ((UInt64)source[4] << (8 * 3) & 0x00000000FF000000) +
+                        ((UInt64)source[5] << (8 * 2) & 0x0000000000FF0000) +
+                        ((UInt64)source[6] << (8 * 1) & 0x000000000000FF00) +
+                        ((UInt64)source[7] << (8 * 0) & 0x00000000000000FF);
             }
             else
             {
                 // This is the same layout with the index order reversed, so { 2,1,0,0,0,0,0,0 }
                 // also gives 258.
                 return
-                        ((UInt64)source[7] << (8 * 7) & (UInt64)0xFF00000000000000) +
-                        ((UInt64)source[6] << (8 * 6) & (UInt64)0x00FF000000000000) +
-                        ((UInt64)source[5] << (8 * 5) & (UInt64)0x0000FF0000000000) +
-                        ((UInt64)source[4] << (8 * 4) & (UInt64)0x000000FF00000000) +
-                        ((UInt64)source[3] << (8 * 3) & (UInt64)0x00000000FF000000) +
-                        ((UInt64)source[2] << (8 * 2) & (UInt64)0x0000000000FF0000) +
-                        ((UInt64)source[1] << (8 * 1) & (UInt64)0x000000000000FF00) +
-                        ((UInt64)source[0] << (8 * 0) & (UInt64)0x00000000000000FF);
+                        ((UInt64)source[7] << (8 * 7) & 0xFF00000000000000) +
+                        ((UInt64)source[6] << (8 * 6) & 0x00FF000000000000) +
+                        ((UInt64)source[5] << (8 * 5) & 0x0000FF0000000000) +
+                        ((UInt64)source[4] << (8 * 4) & 0x000000FF00000000) +
+                        ((UInt64)source[3] << (8 * 3) & 0x00000000FF000000) +
+                        ((UInt64)source[2] << (8 * 2) & 0x0000000000FF0000) +
+                        ((UInt64)source[1] << (8 * 1) & 0x000000000000FF00) +
+                        ((UInt64)source[0] << (8 * 0) & 0x00000000000000FF);
             }
         }
     }

@@ -267,11 +267,11 @@ namespace Connect.Tools
         {
             // Swaps the endianess for this one append and restores it afterwards. This is not
             // thread-safe when other threads use the same buffer.
-            EEndianess _endianess = Endianess;
+            EEndianess previousEndianess = Endianess;
 
             Endianess = endianess;
             AppendByteArray(BinTools.GetBytesFromString(data));
-            Endianess = _endianess;
+            Endianess = previousEndianess;
         }
 
         /// <summary>
@@ -475,7 +475,6 @@ namespace Connect.Tools
             if (Endianess == EEndianess.MSBFirst)
             {
                 return
-                    (ulong)
                     ((((ulong)_contentBuff[index + 7] << 56) & 0xFF00000000000000) +
                      (((ulong)_contentBuff[index + 6] << 48) & 0xFF000000000000) +
                      (((ulong)_contentBuff[index + 5] << 40) & 0xFF0000000000) + (((ulong)_contentBuff[index + 4] << 32) & 0xFF00000000) +
@@ -485,7 +484,6 @@ namespace Connect.Tools
             else
             {
                 return
-                    (ulong)
                     ((((ulong)_contentBuff[index] << 56) & 0xFF00000000000000) + (((ulong)_contentBuff[index + 1] << 48) & 0xFF000000000000) +
                      (((ulong)_contentBuff[index + 2] << 40) & 0xFF0000000000) + (((ulong)_contentBuff[index + 3] << 32) & 0xFF00000000) +
                      (((ulong)_contentBuff[index + 4] << 24) & 0xFF000000) + (((ulong)_contentBuff[index + 5] << 16) & 0xFF0000) +

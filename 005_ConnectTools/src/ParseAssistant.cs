@@ -10,95 +10,51 @@ namespace Connect.Tools
     {
         public static bool TryParse(string s, out Int32 result)
         {
-            bool ret = false;
-
             // Null, empty or out-of-range text returns false with result 0.
-            ret = Int32.TryParse(s, out result);
-
-            return ret;
+            return Int32.TryParse(s, out result);
         }
         /// <summary>
         /// Accepts only 0..255. Text such as "256" or "-1" returns false.
         /// </summary>
         public static bool TryParse(string s,out Byte result)
         {
-            bool ret = false;
-
-            ret = Byte.TryParse(s, out result);
-
-            return ret;
+            return Byte.TryParse(s, out result);
         }
         public static bool TryParse(string s, out Int16 result)
         {
-            bool ret = false;
-            
-            ret = Int16.TryParse(s, out result);
-
-            return ret;
+            return Int16.TryParse(s, out result);
         }
         public static bool TryParse(string s, out Int64 result)
         {
-            bool ret = false;
-            
-            ret = Int64.TryParse(s, out result);
-
-            return ret;
+            return Int64.TryParse(s, out result);
         }
         public static bool TryParse(string s, out Decimal result)
         {
-            bool ret = false;
-            
-            ret = Decimal.TryParse(s, out result);
-            
-            return ret;
+            return Decimal.TryParse(s, out result);
         }
         public static bool TryParse(string s, out Single result)
         {
-            bool ret = false;
-            
-            ret = Single.TryParse(s, out result);
-            
-            return ret;
+            return Single.TryParse(s, out result);
         }
         public static bool TryParse(string s, out Double result)
         {
-            bool ret = false;
-            
-            ret = Double.TryParse(s, out result);
-
-            return ret;
+            return Double.TryParse(s, out result);
         }
         public static bool TryParse(string s, out SByte result)
         {
-            bool ret = false;
-            
-            ret = SByte.TryParse(s, out result);
-            
-            return ret;
+            return SByte.TryParse(s, out result);
         }
         public static bool TryParse(string s, out UInt32 result)
         {
-            bool ret = false;
-            
-            ret = UInt32.TryParse(s, out result);
-            
-            return ret;
+            return UInt32.TryParse(s, out result);
         }
         public static bool TryParse(string s, out UInt64 result)
         {
-            bool ret = false;
-            
-            ret = UInt64.TryParse(s, out result);
-            
-            return ret;
+            return UInt64.TryParse(s, out result);
         }
         public static bool TryParse(string s, out UInt16 result)
         {
-            bool ret = false;
-            
-            ret = UInt16.TryParse(s, out result);
-            
-            return ret;
+            return UInt16.TryParse(s, out result);
         }
         /// <summary>
         /// Parsing depends on the current culture, so the same text can give different dates on
@@ -106,11 +62,7 @@ namespace Connect.Tools
         /// </summary>
         public static bool TryParse(string s, out DateTime result)
         {
-            bool ret = false;
-            
-            ret = DateTime.TryParse(s, out result);
-            
-            return ret;
+            return DateTime.TryParse(s, out result);
         }
         /// <summary>
         /// Accepts only "True" or "False" in any case, with surrounding whitespace allowed. "1" or
@@ -118,11 +70,7 @@ namespace Connect.Tools
         /// </summary>
         public static bool TryParse(string s, out bool result)
         {
-            bool ret = false;
-            
-            ret = bool.TryParse(s, out result);
-            
-            return ret;
+            return bool.TryParse(s, out result);
         }
     }
 }

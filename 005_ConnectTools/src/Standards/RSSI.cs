@@ -18,12 +18,12 @@ namespace Connect.Tools.Standards
         public RSSI(short rssiMult100)
         {
             this.rssiMult100 = rssiMult100;
-            this.Rssi = (float)(((float)rssiMult100) / 100.0);
+            this.Rssi = (float)(rssiMult100 / 100.0);
         }
 
         public double RSSIValueInDBM
         {
-            get { return ((double)this.rssiMult100) / 100.0; }
+            get { return this.rssiMult100 / 100.0; }
         }
 
         public double RawRSSIValue
@@ -36,7 +36,7 @@ namespace Connect.Tools.Standards
         public static double ToRAWRSSI(short rssi)
         {
             // Sign-preserving 10^(|rssi|/1000). For example, -8000 gives -10^8 and 0 gives +1.
-            return (rssi < 0 ? -1.0 : 1.0) * Math.Pow(10, (float)Math.Abs(rssi) / 1000.0);
+            return (rssi < 0 ? -1.0 : 1.0) * Math.Pow(10, Math.Abs(rssi) / 1000.0);
         }
     }
 }
