@@ -46,9 +46,9 @@ namespace NurApiDotNet
 			// with cnt of 0 the caller gets null instead of an empty array.
 			if (cnt > 0)
 			{
-				byte[] bkk = new byte[cnt];
-				Array.Copy(retbuf, bkk, cnt);
-				return bkk;
+				byte[] response = new byte[cnt];
+				Array.Copy(retbuf, response, cnt);
+				return response;
 			}
 
 			return null;
@@ -198,25 +198,25 @@ namespace NurApiDotNet
 			// The Synchronized attribute locks the instance during add and remove, so subscribing
 			// from several threads cannot lose a handler.
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { ac += value; }
+			add { accessoryEvent += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { ac -= value; }
+			remove { accessoryEvent -= value; }
 		}
 
 		public event EventHandler<AccessorySensorChangedEventArgs> AccessorySensorChangedEvent
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { ad += value; }
+			add { accessorySensorChangedEvent += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { ad -= value; }
+			remove { accessorySensorChangedEvent -= value; }
 		}
 
 		public event EventHandler<AccessoryRangeDataEventArgs> AccessoryRangeDataEvent
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { ae += value; }
+			add { accessoryRangeDataEvent += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { ae -= value; }
+			remove { accessoryRangeDataEvent -= value; }
 		}
 
 		/// <summary>
@@ -236,7 +236,7 @@ namespace NurApiDotNet
 							// The handler is copied to a local first, so an unsubscribe on another
 							// thread between the null check and the call cannot cause a null
 							// invocation.
-							EventHandler<AccessorySensorChangedEventArgs> eh = ad;
+							EventHandler<AccessorySensorChangedEventArgs> eh = accessorySensorChangedEvent;
 
 							if (eh != null)
 							{
@@ -251,7 +251,7 @@ namespace NurApiDotNet
 
 					case AccessoryEventType.SensorRangeData:
 						{
-							EventHandler<AccessoryRangeDataEventArgs> eh = ae;
+							EventHandler<AccessoryRangeDataEventArgs> eh = accessoryRangeDataEvent;
 
 							// Six bytes are needed: type, source, then a 4-byte little-endian
 							// range starting at offset 2. Shorter payloads are dropped silently.
@@ -273,7 +273,7 @@ namespace NurApiDotNet
 					// payload, type byte included.
 					default:
 						{
-							EventHandler<AccessoryEventArgs> eh = ac;
+							EventHandler<AccessoryEventArgs> eh = accessoryEvent;
 
 							if (eh != null)
 							{
@@ -290,9 +290,7 @@ namespace NurApiDotNet
 		{
 			// Two bytes are combined little-endian into a 16-bit value, then cast to Int16 so that
 			// values of 0x8000 and above come out negative.
-			UInt32 tmp = (UInt32)((buf[offset] & MAX_BLOCKLOCK_WORDS) | ((buf[offset + 1] & MAX_BLOCKLOCK_WORDS) << 8));
-
-			return (Int16)tmp;
+			return (Int16)((buf[offset] & 0xFF) | ((buf[offset + 1] & 0xFF) << 8));
 		}
 		/// <summary>
 		/// This reads four bytes little-endian starting at offset; for example 0x01,0x00,0x00,0x80
@@ -301,12 +299,10 @@ namespace NurApiDotNet
 		/// </summary>
 		private static Int32 BytesToDWord(byte[] buf, Int32 offset)
 		{
-			int ret = (int)(buf[offset] |
-							buf[offset + 1] << 8 |
-							buf[offset + 2] << 16 |
-							buf[offset + 3] << 24);
-
-			return ret;
+			return buf[offset] |
+			       buf[offset + 1] << 8 |
+			       buf[offset + 2] << 16 |
+			       buf[offset + 3] << 24;
 		}
 
 

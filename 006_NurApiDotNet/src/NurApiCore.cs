@@ -27,11 +27,11 @@ namespace NurApiDotNet
 
         private IntPtr hApi = INVALID_HANDLE_VALUE;
         private List<AccessorySensorConfig> sensors;
-        private EventHandler<AccessoryEventArgs> ac;
-        private EventHandler<AccessorySensorChangedEventArgs> ad;
-        private EventHandler<AccessoryRangeDataEventArgs> ae;
-        private EventHandler<TagTrackingScanEventArgs> af;
-        private EventHandler<TagTrackingChangeEventArgs> ag;
+        private EventHandler<AccessoryEventArgs> accessoryEvent;
+        private EventHandler<AccessorySensorChangedEventArgs> accessorySensorChangedEvent;
+        private EventHandler<AccessoryRangeDataEventArgs> accessoryRangeDataEvent;
+        private EventHandler<TagTrackingScanEventArgs> tagTrackingScanEvent;
+        private EventHandler<TagTrackingChangeEventArgs> tagTrackingChangeEvent;
         private Thread mProgrammingThread;
         private char mProgramType;
         private string mProgramFname;

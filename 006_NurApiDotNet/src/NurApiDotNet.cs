@@ -918,7 +918,7 @@ namespace NurApiDotNet {
             // Null, empty or too-long masks are rejected before MakePermalockParam copies into its
             // fixed-size array. No native call is made for them.
             if (lockMask == null || lockMask.Length == 0 || lockMask.Length > MAX_BLOCKLOCK_WORDS)
-                throw new NurApiException("BlockPermalock", 5);
+                throw new NurApiException("BlockPermalock", (int)ErrorCodes.INVALID_PARAMETER);
 
             int error;
             PermalockParam param = MakePermalockParam(bank, addr, range, lockMask);
@@ -957,7 +957,7 @@ namespace NurApiDotNet {
             // These are the same mask limits as BlockPermalock, checked before the fixed-size
             // copy.
             if (lockMask == null || lockMask.Length == 0 || lockMask.Length > MAX_BLOCKLOCK_WORDS)
-                throw new NurApiException("BlockPermalockByEPC", 5);
+                throw new NurApiException("BlockPermalockByEPC", (int)ErrorCodes.INVALID_PARAMETER);
 
             int error;
             PermalockParam param = MakePermalockParam(bank, addr, range, lockMask);
@@ -999,7 +999,7 @@ namespace NurApiDotNet {
             // These are the same mask limits as BlockPermalock, checked before the fixed-size
             // copy.
             if (lockMask == null || lockMask.Length == 0 || lockMask.Length > MAX_BLOCKLOCK_WORDS)
-                throw new NurApiException("BlockPermalockByEPC", 5);
+                throw new NurApiException("BlockPermalockByEPC", (int)ErrorCodes.INVALID_PARAMETER);
 
             int error;
             PermalockParam param = MakePermalockParam(bank, addr, range, lockMask);
@@ -1051,7 +1051,7 @@ namespace NurApiDotNet {
         public List<TagTrackingTag> GetTagTrackingTags(int events)
         {
             // The list is created up front, so the no-entries path can return it empty.
-            List<TagTrackingTag> arr = new List<TagTrackingTag>();
+            List<TagTrackingTag> tags = new List<TagTrackingTag>();
             int entries = 0;
             int tagSize;
 
@@ -1072,7 +1072,7 @@ namespace NurApiDotNet {
 
             // With no tracked tags, nothing is allocated and an empty list is returned, not null.
             if (entries == 0)
-                return arr;
+                return tags;
 
             // Example: 5 entries need 5 * tagSize bytes. The buffer is shared and grow-only, so
             // its contents are only valid until the next call that reuses it.
@@ -1092,7 +1092,7 @@ namespace NurApiDotNet {
 
                 // Entry i starts at base + tagSize * i, for example entry 2 at base + 2 * tagSize.
                 // ToInt64 keeps the pointer arithmetic valid in both 32-bit and 64-bit processes.
-                IntPtr ttt = new IntPtr(ttEventMem.ToInt64() + (tagSize * i));
+                IntPtr entry = new IntPtr(ttEventMem.ToInt64() + (tagSize * i));
                 TagTrackingTag t;
                 // This must use the same version test as the stride above. If the two disagreed,
                 // every entry after the first would be read at the wrong offset.
@@ -1101,7 +1101,7 @@ namespace NurApiDotNet {
                     // The older layout is marshaled as its own type and copied field by field.
                     // Fields of TagTrackingTag that the older layout lacks keep their default
                     // values.
-                    TagTrackingTag_v1 ttv1 = (TagTrackingTag_v1)Marshal.PtrToStructure(ttt, typeof(TagTrackingTag_v1));
+                    TagTrackingTag_v1 ttv1 = (TagTrackingTag_v1)Marshal.PtrToStructure(entry, typeof(TagTrackingTag_v1));
                     t = new TagTrackingTag();
                     t.changedEvents = ttv1.changedEvents;
                     t.directionTTIO = ttv1.directionTTIO;
@@ -1122,13 +1122,13 @@ namespace NurApiDotNet {
                     t.Y = ttv1.Y;
                 }
                 else
-                    t = (TagTrackingTag)Marshal.PtrToStructure(ttt, typeof(TagTrackingTag));
+                    t = (TagTrackingTag)Marshal.PtrToStructure(entry, typeof(TagTrackingTag));
 
                 // Entries are appended in the order the native buffer holds them.
-                arr.Add(t);
+                tags.Add(t);
             }
 
-            return arr;
+            return tags;
         }
 
         /// <summary>
@@ -1141,12 +1141,12 @@ namespace NurApiDotNet {
             // The delegate is copied to a local first. A handler removed on another thread between
             // the null check and the call then cannot cause a NullReferenceException. The snapshot
             // stays valid because add and remove always build new delegates.
-            EventHandler<TagTrackingScanEventArgs> temp = this.af;
+            EventHandler<TagTrackingScanEventArgs> temp = this.tagTrackingScanEvent;
             if (temp != null)
             {
                 // The event data is converted only when there is at least one subscriber.
-                TagTrackingScanEventData ttsed = ArrayToStruct<NurApi.TagTrackingScanEventData>(data);
-                TagTrackingScanEventArgs args = new TagTrackingScanEventArgs(timestamp, ttsed);
+                TagTrackingScanEventData eventData = ArrayToStruct<NurApi.TagTrackingScanEventData>(data);
+                TagTrackingScanEventArgs args = new TagTrackingScanEventArgs(timestamp, eventData);
                 // Handlers run synchronously on the thread that raised this event, so a slow
                 // handler delays the return of this call.
                 temp(this, args);
@@ -1162,14 +1162,14 @@ namespace NurApiDotNet {
         private void HandleTagTrackingEvent(uint timestamp, byte[] data)
         {
             // This uses the same snapshot pattern as the scan event, for the same reason.
-            EventHandler<TagTrackingChangeEventArgs> temp = this.ag;
+            EventHandler<TagTrackingChangeEventArgs> temp = this.tagTrackingChangeEvent;
             if (temp != null)
             {
-                TagTrackingEventData ttsed = ArrayToStruct<NurApi.TagTrackingEventData>(data);
+                TagTrackingEventData eventData = ArrayToStruct<NurApi.TagTrackingEventData>(data);
                 // This fetches the changed tags with the event's own mask. That makes native calls
                 // and reuses the shared tracking buffer from inside the event path. The tag list
                 // passed to handlers is null if that fetch fails.
-                TagTrackingChangeEventArgs args = new TagTrackingChangeEventArgs(timestamp, ttsed, GetTagTrackingTags(ttsed.changedEventMask));
+                TagTrackingChangeEventArgs args = new TagTrackingChangeEventArgs(timestamp, eventData, GetTagTrackingTags(eventData.changedEventMask));
                 temp(this, args);
             }
         }
@@ -1187,9 +1187,9 @@ namespace NurApiDotNet {
             // Synchronized locks on this instance. Concurrent add and remove calls therefore
             // cannot lose a subscription between reading and writing the delegate field.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.af = (EventHandler<NurApi.TagTrackingScanEventArgs>)Delegate.Combine(this.af, value); }
+            add { this.tagTrackingScanEvent = (EventHandler<NurApi.TagTrackingScanEventArgs>)Delegate.Combine(this.tagTrackingScanEvent, value); }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.af = (EventHandler<NurApi.TagTrackingScanEventArgs>)Delegate.Remove(this.af, value); }
+            remove { this.tagTrackingScanEvent = (EventHandler<NurApi.TagTrackingScanEventArgs>)Delegate.Remove(this.tagTrackingScanEvent, value); }
         }
 
         /// <summary>
@@ -1200,9 +1200,9 @@ namespace NurApiDotNet {
             // This uses the same locking as the scan event accessors, so change-event
             // subscriptions are also serialized.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.ag = (EventHandler<NurApi.TagTrackingChangeEventArgs>)Delegate.Combine(this.ag, value); }
+            add { this.tagTrackingChangeEvent = (EventHandler<NurApi.TagTrackingChangeEventArgs>)Delegate.Combine(this.tagTrackingChangeEvent, value); }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.ag = (EventHandler<NurApi.TagTrackingChangeEventArgs>)Delegate.Remove(this.ag, value); }
+            remove { this.tagTrackingChangeEvent = (EventHandler<NurApi.TagTrackingChangeEventArgs>)Delegate.Remove(this.tagTrackingChangeEvent, value); }
         }
 
 
