@@ -52,69 +52,69 @@ namespace Connect.Devices.MTIRU888Reader
 			switch (cmd)
 			{
 				case MTIRU888Command.RFID_MacGetModuleID:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888GetDeviceInformationResponse(frameData.Content);
 
 				case MTIRU888Command.RFID_MacGetDebugValue:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888GetDebugInformationResponse(frameData.Content);
 
 				case MTIRU888Command.RFID_MacReadOemData:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888ReadOEMConfigDataResponse(frameData.Content);
 
 				// Both inventory replies need isLeo, which the caller sets on this parser before
 				// frames arrive.
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagInventory:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagInventory:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagInventoryResponse(frameData.Content, isLeo);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagInventoryRSSI:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagInventoryRSSI:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagInventoryRSSIResponse(frameData.Content, isLeo);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_RadioSetRegion:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_RadioSetRegion:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_RadioSetRegionResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_RadioGetRgion:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_RadioGetRgion:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_RadioGetRegionResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_AntennaPortSetPowerLevel:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_AntennaPortSetPowerLevel:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_AntennaPortSetPowerLevelResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_AntennaPortSetFrequency:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_AntennaPortSetFrequency:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_AntennaPortSetFrequencyResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagSelect:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagSelect:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagSelectResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagNXPCommand:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagNXPCommand:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagNXPCommandResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagRead:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagRead:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagReadResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagWrite:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagWrite:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagWriteResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagKill:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagKill:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagKillResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CTagLock:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CTagLock:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CTagLockResponse(frameData.Content);
 
-				case Devices.MTIRU888Reader.MTIRU888Command.RFID_18K6CSetQueryParameter:
-					MTIRU888Util.DisplayResponseData((MTIRU888Command)(frameData[0] - 1), frameData.Content);
+				case MTIRU888Command.RFID_18K6CSetQueryParameter:
+					MTIRU888Util.DisplayResponseData(cmd, frameData.Content);
 					return new MTIRU888RFID_18K6CSetQueryParameterResponse(frameData.Content);
 			}
 

@@ -138,8 +138,8 @@ namespace Connect.Devices.MTIRU888Reader
 		{
 			// Two fixed leading bytes, then the access password and the vendor command data. The
 			// password is not checked for null or length here.
-			data.AppendByte((byte)9);
-			data.AppendByte((byte)0);
+			data.AppendByte(9);
+			data.AppendByte(0);
 			data.AppendByteArray(accessPassword);
 			data.AppendByteArray(nxpData);
 		}

@@ -20,7 +20,8 @@ namespace Connect.Devices.MTIRU888Reader
 			Status = (EMTIError)responseData[2];
 			// Any status other than 00, 0E, 0F or FF is taken as data, not a status. The copy then
 			// starts at index 2, and Status is set to OK.
-			if ((byte)Status != 0x00 && (byte)Status != 0x0E && (byte)Status != 0x0F && (byte)Status != 0xFF)
+			if (Status != EMTIError.RFID_STATUS_OK && Status != EMTIError.RFID_ERROR_CMD_INVALID_DATA_LENGTH
+				&& Status != EMTIError.RFID_ERROR_CMD_INVALID_PARAMETER && Status != EMTIError.RFID_ERROR_SYS_MODULE_FAILURE)
 			{
 				Status = EMTIError.RFID_STATUS_OK;
 				DeviceInformation = new byte[responseData[1] - 2];
