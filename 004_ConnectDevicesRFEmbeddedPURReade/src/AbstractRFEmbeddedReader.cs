@@ -359,11 +359,11 @@ namespace Connect.Devices.RFEmbeddedPURReader
         /// </summary>
         protected override void SetRFPowerImpl( short power )
         {
-            GetAttenuationResponse response2 = (GetAttenuationResponse) this.SendDeviceRequest( new GetAttenuationRequest(), 500 );
+            GetAttenuationResponse limits = (GetAttenuationResponse) this.SendDeviceRequest( new GetAttenuationRequest(), 500 );
 
-            if( power > response2.MaxAttenuation )
+            if( power > limits.MaxAttenuation )
             {
-                throw new DeviceException( "The attenuation value must not exceed " + response2.MaxAttenuation + " dBm." );
+                throw new DeviceException( "The attenuation value must not exceed " + limits.MaxAttenuation + " dBm." );
             }
 
             _attenuation = (byte) power;
@@ -417,7 +417,6 @@ namespace Connect.Devices.RFEmbeddedPURReader
                 // every 24.9 days, because int subtraction wraps the same way.
                 if( currentTime - _lastHeartBeat > (int) this.ConnectionStatusPollInterval.Value.TotalMilliseconds )
                 {
-                    int time = Environment.TickCount;
                     _logger.Warn( "Missing heartbeat for " + ( Environment.TickCount - _lastHeartBeat ) + " milliseconds." );
 
                     return false;
@@ -573,7 +572,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
                 }
                 else
                 {
-                    SetSensitivityResponse response2 = (SetSensitivityResponse) this.SendDeviceRequest( new SetSensitivityRequest( (sbyte) this.ReaderSensitivity ), 500 );
+                    SetSensitivityResponse setResponse = (SetSensitivityResponse) this.SendDeviceRequest( new SetSensitivityRequest( (sbyte) this.ReaderSensitivity ), 500 );
                 }
             }
         }
@@ -590,15 +589,15 @@ namespace Connect.Devices.RFEmbeddedPURReader
         /// </summary>
         private void SetDeviceVersion()
         {
-            GetReaderTypeResponse response = (GetReaderTypeResponse) this.SendDeviceRequest( new GetReaderTypeRequest(), 500 );
+            GetReaderTypeResponse readerType = (GetReaderTypeResponse) this.SendDeviceRequest( new GetReaderTypeRequest(), 500 );
 
-            GetHardwareRevisionResponse response2 = (GetHardwareRevisionResponse) this.SendDeviceRequest( new GetHardwareRevisionRequest(), 500 );
+            GetHardwareRevisionResponse hardwareRevision = (GetHardwareRevisionResponse) this.SendDeviceRequest( new GetHardwareRevisionRequest(), 500 );
 
-            GetBootloaderRevisionResponse response3 = (GetBootloaderRevisionResponse) this.SendDeviceRequest( new GetBootloaderRevisionRequest(), 500 );
+            GetBootloaderRevisionResponse bootloaderRevision = (GetBootloaderRevisionResponse) this.SendDeviceRequest( new GetBootloaderRevisionRequest(), 500 );
 
-            GetSoftwareRevisionResponse response4 = (GetSoftwareRevisionResponse) this.SendDeviceRequest( new GetSoftwareRevisionRequest(), 500 );
+            GetSoftwareRevisionResponse softwareRevision = (GetSoftwareRevisionResponse) this.SendDeviceRequest( new GetSoftwareRevisionRequest(), 500 );
 
-            SetDeviceVersion( response4.KernelRevision.ToString( CultureInfo.InvariantCulture ) );
+            SetDeviceVersion( softwareRevision.KernelRevision.ToString( CultureInfo.InvariantCulture ) );
         }
 
         private void GetSerialNumber()
@@ -647,7 +646,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
 
         private void TagPollWorker()
         {
-            InventorySingleResponse response = (InventorySingleResponse) this.SendDeviceRequest( new InventorySingleRequest(), 500 ); ;
+            InventorySingleResponse response = (InventorySingleResponse) this.SendDeviceRequest( new InventorySingleRequest(), 500 );
 
             this.HandleTagInfos( response.Identifiers );
         }

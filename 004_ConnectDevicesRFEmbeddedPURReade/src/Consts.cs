@@ -9,9 +9,9 @@ namespace Connect.Devices.RFEmbeddedPURReader
     {
         public const string Header = "RFE";
         public const byte CommandStart = 1;
-        public const byte LengthStart = (byte) 2;
-        public const byte PayloadStart = (byte) 3;
-        public const byte ChecksumStart = (byte) 4;
+        public const byte LengthStart = 2;
+        public const byte PayloadStart = 3;
+        public const byte ChecksumStart = 4;
         
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Connect.Tools;
+using Connect.Tools.Standards;
 
 namespace Connect.Devices.RFEmbeddedPURReader
 {
@@ -97,13 +98,13 @@ namespace Connect.Devices.RFEmbeddedPURReader
       _payload.AppendByte(freqCount);
 
       if(channel4)
-        _payload.Append24Bit(865700);
+        _payload.Append24Bit((uint)EETSIChannel.Channel4MainFrequency);
       if (channel7)
-        _payload.Append24Bit(866300);
+        _payload.Append24Bit((uint)EETSIChannel.Channel7MainFrequency);
       if (channel10)
-        _payload.Append24Bit(866900);
+        _payload.Append24Bit((uint)EETSIChannel.Channel10MainFrequency);
       if (channel13)
-        _payload.Append24Bit(867500);
+        _payload.Append24Bit((uint)EETSIChannel.Channel13MainFrequency);
     }
   }
 
@@ -113,7 +114,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
     {
       // The leading 0xFF byte is sent before the signed sensitivity, which is written as its
       // two's-complement byte.
-      _payload.AppendByte((byte)0xFF);
+      _payload.AppendByte(0xFF);
       _payload.AppendByte((byte)sensitivity);
     }
   }
@@ -485,7 +486,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
     {
       // Byte 2 is the major part and byte 3 the hundredths. For example, 1 and 5 give 1.05. Byte 3
       // values of 100 or more spill into the major part.
-      HardwareRevision = (float)(data[2] + (float)data[3] / 100d);
+      HardwareRevision = (float)(data[2] + data[3] / 100d);
     }
   }
 
@@ -498,8 +499,8 @@ namespace Connect.Devices.RFEmbeddedPURReader
     {
       // Two revisions: the app from bytes 0 and 1, the kernel from bytes 2 and 3, each as major +
       // minor/100.
-      AppRevision = (float)(data[0] + (float)data[1] / 100d);
-      KernelRevision = (float)(data[2] + (float)data[3] / 100d);
+      AppRevision = (float)(data[0] + data[1] / 100d);
+      KernelRevision = (float)(data[2] + data[3] / 100d);
     }
   }
 
@@ -510,7 +511,7 @@ namespace Connect.Devices.RFEmbeddedPURReader
     public GetBootloaderRevisionResponse(DataBuffer data) : base(data)
     {
       // Uses bytes 2 and 3 as major + minor/100, like the hardware revision.
-      BootloaderRevision = (float)(data[2] + (float)data[3] / 100d);
+      BootloaderRevision = (float)(data[2] + data[3] / 100d);
     }
   }
 
