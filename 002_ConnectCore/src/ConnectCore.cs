@@ -16,9 +16,9 @@ namespace Connect.Core
         {
             if (appender != null)
             {
-                foreach (ILogAppender js in appender)
+                foreach (ILogAppender logAppender in appender)
                 {
-                    LogManager.AddLogAppender(js);
+                    LogManager.AddLogAppender(logAppender);
                 }
             }
             if (!File.Exists(configFileName))
@@ -49,9 +49,9 @@ namespace Connect.Core
         {
             if (appender != null)
             {
-                foreach (ILogAppender js in appender)
+                foreach (ILogAppender logAppender in appender)
                 {
-                    LogManager.AddLogAppender(js);
+                    LogManager.AddLogAppender(logAppender);
                 }
             }
             this._config = config;
@@ -68,9 +68,9 @@ namespace Connect.Core
             {
                 if (appender != null)
                 {
-                    foreach (ILogAppender js in appender)
+                    foreach (ILogAppender logAppender in appender)
                     {
-                        LogManager.AddLogAppender(js);
+                        LogManager.AddLogAppender(logAppender);
                     }
                 }
                 this._config = config;

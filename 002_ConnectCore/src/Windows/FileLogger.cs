@@ -182,9 +182,9 @@ namespace Connect.Core.Windows
       foreach (KeyValuePair<int, string> kvp in list)
       {
         string dir;
-        string _baseName;
+        string fileBaseName;
         string ext;
-        SplitFilePath(kvp.Value, out dir, out _baseName, out ext);
+        SplitFilePath(kvp.Value, out dir, out fileBaseName, out ext);
         string oldPath = kvp.Value;
         string newPath = dir + baseName + kvp.Key.ToString() + ext;
         // Keys are already incremented. With MaxRollingFiles 3, the former app3 has key 4 and is

@@ -30,8 +30,8 @@ namespace Connect.Core.Windows
             }
             catch (Exception ex)
             {
-                LogEntry json = new LogEntry(DateTime.Now, ELogLevel.ERROR, typeof(TCPLogAppender).Name, "Error during serializing the log entry", ex, null);
-                jsonOut = Newtonsoft.Json.JsonConvert.SerializeObject(json);  
+                LogEntry errorEntry = new LogEntry(DateTime.Now, ELogLevel.ERROR, typeof(TCPLogAppender).Name, "Error during serializing the log entry", ex, null);
+                jsonOut = Newtonsoft.Json.JsonConvert.SerializeObject(errorEntry);  
             }
             
             DataBuffer buffer = new DataBuffer();

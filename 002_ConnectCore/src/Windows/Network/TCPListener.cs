@@ -241,10 +241,10 @@ namespace Connect.Core.Windows.Network
                         return false;
                     }
 
-                    byte[] tmp = new byte[] { };
+                    byte[] probe = new byte[] { };
                     try
                     {
-                        _client.Client.Send(tmp);
+                        _client.Client.Send(probe);
                     }
                     catch (SocketException e)
                     {
@@ -266,19 +266,19 @@ namespace Connect.Core.Windows.Network
         }
 
         /// <summary>
-        /// A failed EndRead leaves intRead at 0, so it is treated like an empty read: the client
+        /// A failed EndRead leaves bytesRead at 0, so it is treated like an empty read: the client
         /// is closed and its disconnect reported once.
         /// </summary>
         private void ReadCompleted(IAsyncResult res)
         {
             ClientData data = (ClientData)res.AsyncState;
 
-            int intRead = 0;
+            int bytesRead = 0;
             try
             {
                 // The same ClientData buffer is reused for every read. Handlers must copy the data
                 // before returning, because the next BeginRead refills it.
-                intRead = ((TcpClient)data.CustomData).GetStream().EndRead(res);
+                bytesRead = ((TcpClient)data.CustomData).GetStream().EndRead(res);
             }
             catch (Exception e)
             {
@@ -304,10 +304,10 @@ namespace Connect.Core.Windows.Network
                 return;
             }
 
-            data.DataSize = intRead;
-            if (intRead > 0)
+            data.DataSize = bytesRead;
+            if (bytesRead > 0)
             {
-                data.DataSize = intRead;
+                data.DataSize = bytesRead;
                 if (ClientDataReceived != null)
                 {
                     try

@@ -124,8 +124,7 @@ namespace Connect.Core.Windows.IO.StreamReceiver
     {
       Byte[] receiverBuffer = new Byte[_syncReceiverBufferSize];
       int readSize = 0;
-      int loopCount;
-      int time = System.Environment.TickCount;
+      int firstByte;
 
       _logger.Debug("Stream receiver pump started.");
 
@@ -148,8 +147,8 @@ namespace Connect.Core.Windows.IO.StreamReceiver
         try
         {
           // Blocks for the first byte of the next data. A result of -1 means the stream has ended.
-          loopCount = stream.ReadByte();
-          if (loopCount == -1)
+          firstByte = stream.ReadByte();
+          if (firstByte == -1)
           {
             //Stream was closed.
             throw new IOException("Socket was closed by client!");
@@ -186,7 +185,7 @@ namespace Connect.Core.Windows.IO.StreamReceiver
 
           // The byte consumed by ReadByte is put in front of the bytes from Read, so handlers see
           // them in stream order.
-          _clientData.Set((byte)loopCount);
+          _clientData.Set((byte)firstByte);
           _clientData.Append(receiverBuffer, readSize);
 
           EventsHelper.SyncEvent(this, DataReceived, new DataReceivedEventArgs(_clientData.DataBuffer, _clientData.DataSize));

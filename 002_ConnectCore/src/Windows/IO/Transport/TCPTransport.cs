@@ -107,19 +107,19 @@ namespace Connect.Core.Windows.IO.Transport
                     // The zero-byte send throws SocketException once the peer is gone. It leaves
                     // the socket blocking, so a read running on another thread is unaffected. The
                     // lock keeps Connect and Disconnect from swapping the socket mid-probe.
-                    var retval = new byte[0];
-                    var flag = false;
+                    var probe = new byte[0];
+                    var connected = false;
                     try
                     {
                         // A zero-length send puts nothing on the wire. It only surfaces a pending
                         // socket error, so a quiet but live link still reports true.
-                        _socket.Send(retval, 0, SocketFlags.None);
-                        flag = true;
+                        _socket.Send(probe, 0, SocketFlags.None);
+                        connected = true;
                     }
                     catch (SocketException)
                     {
                     }
-                    return flag;
+                    return connected;
                 }
             }
         }
@@ -196,11 +196,9 @@ namespace Connect.Core.Windows.IO.Transport
                     // signals the event. WaitOne returning true then means the connect completed,
                     // and Connected tells whether it succeeded.
                     _socket.BeginConnect(remoteEp, ConnectCallback, _socket);
-                    // The name is inverted: WaitOne returns true when the callback signalled, not
-                    // when time ran out.
-                    var timeElapsed = _connectedEvent.WaitOne(_connectTimeout, false);
+                    var signalled = _connectedEvent.WaitOne(_connectTimeout, false);
 
-                    if (!timeElapsed)
+                    if (!signalled)
                         throw new TransportConnectException("Connection attempt to " + remoteEp + " timed out.");
                     if (!_socket.Connected)
                         throw new TransportConnectException("Connection attempt to " + remoteEp + " failed.");
