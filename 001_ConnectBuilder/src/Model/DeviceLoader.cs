@@ -101,7 +101,7 @@ namespace Connect.Builder.Model
 							HIDTransport transport = new HIDTransport()
 							{
 								VendorsAndProducts = transportAttribute.VendorsAndProducts,
-								ReceiveTimeout = (SerializableTimeSpan)transportAttribute.ReceiveTimeout
+								ReceiveTimeout = transportAttribute.ReceiveTimeout
 							};
 							device.Transport = transport;
 							_logger.Info("Loaded Transport: " + transport.GetType());
@@ -171,7 +171,7 @@ namespace Connect.Builder.Model
             // CreateInstance throws for those and the catch below skips them. Of an assembly whose
             // types cannot all be loaded, the ones that can are scanned; one that cannot list its
             // types at all is skipped.
-            var asses = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s =>
+            var deviceTypes = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s =>
             {
                 try
                 {
@@ -187,7 +187,7 @@ namespace Connect.Builder.Model
                     return new Type[0];
                 }
             }).Where(p => type.IsAssignableFrom(p));
-            foreach (Type deviceType in asses)
+            foreach (Type deviceType in deviceTypes)
             {
                 try
                 {

@@ -19,8 +19,7 @@ namespace Connect.Builder.Model
             var newText = value.Skip(1).Select(c => c == char.ToUpper(c) ? " " + char.ToLower(c) : c.ToString());
             // Trim removes only the outer spaces; for "A B" the inner space becomes a double
             // space.
-            string txt = value.Substring(0, 1) + string.Join("", newText).Trim();
-            return txt;
+            return value.Substring(0, 1) + string.Join("", newText).Trim();
         }
 
         /// <summary>

@@ -355,13 +355,13 @@ namespace Connect.Builder.ViewModels
                         // reported now; the result is discarded.
                         SerializationHelper.Serialize(newDevice.GetType(),newDevice);
                     }
-                    catch (Exception exx)
+                    catch (Exception ex)
                     {
                         // A serialization failure only warns; the device is still added to the
                         // project below.
                         MessageBoxRequest.Raise(new Notification
                         {
-                            Content = "Error serializing device : " + exx.Message,
+                            Content = "Error serializing device : " + ex.Message,
                             Title = "Error"
                         });
                     }
@@ -794,16 +794,16 @@ namespace Connect.Builder.ViewModels
 
                 // Stays null when nothing is selected, so every branch below falls through to the
                 // hide/clear path.
-                Type tempType = null;
+                Type selectedType = null;
 
                 if (_selectedItem != null)
                 {
-                    tempType = _selectedItem.GetType();
+                    selectedType = _selectedItem.GetType();
                 }
 
                 //When selecting a device item in the tree view, show the properties
                 //of the device in the property grid.
-                if (tempType == typeof (DeviceViewModel))
+                if (selectedType == typeof (DeviceViewModel))
                 {
                     DeviceViewModel vm = _selectedItem as DeviceViewModel;
                     SelectedDevice = vm.DeviceBlock.Device;
@@ -831,7 +831,7 @@ namespace Connect.Builder.ViewModels
                 }
 
                 //When selecting a data model, show it in the data model grid
-                if (tempType == typeof (DataModelViewModel))
+                if (selectedType == typeof (DataModelViewModel))
                 {
                     DataModelViewModel vm = _selectedItem as DataModelViewModel;
                     // Setting SelectedDataModel here matters because the add and remove variable
@@ -848,7 +848,7 @@ namespace Connect.Builder.ViewModels
                 }
 
                 //When selecting a device control show device controls view
-                if (tempType == typeof (DeviceCollectionViewModel))
+                if (selectedType == typeof (DeviceCollectionViewModel))
                 {
                     IsDeviceControlSelected = true;
                 }
