@@ -168,9 +168,12 @@ namespace Connect.Core.Windows.Network
                 {
                     OnClientDisconnected(new Exception("Unknown"));
                 }
-                // The previous client is closed, which ends its read loop.
-                if (_client != null)
-                    _client.Close();
+                // The previous client is let go before it is closed, so that its read loop ends
+                // without reporting it a second time.
+                var previous = _client;
+                _client = null;
+                if (previous != null)
+                    previous.Close();
 
                 // if we get here, there is a new incoming connection
                 data = (ClientData)result.AsyncState;
