@@ -9,7 +9,6 @@ using Connect.Core.Devices;
 using Connect.Core.Devices.Configuration;
 using Connect.Core.IO.Transport;
 using Connect.Core.Windows.IO.Transport;
-using Connect.Tools.Serialization;
 using Connect.Core.Tools;
 
 using log4net;
